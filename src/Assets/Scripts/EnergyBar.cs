@@ -1,0 +1,71 @@
+using UnityEngine;using Object=UnityEngine.Object;
+public class EnergyBar : MonoBehaviour {
+
+	private int m_nValue = 50;
+	private int m_nMax = 100;
+	private int m_nMin;
+
+	public TextMesh EnergyMaxText;
+	private float m_fInitialWidth = 0;
+	private SpriteRenderer m_background;
+	private SpriteRenderer m_foreground;
+
+	private Color m_objForegroundColor;
+
+
+
+	public void Awake ()
+	{
+		m_background = new GameObject().AddComponent<SpriteRenderer>();
+		m_foreground = new GameObject().AddComponent<SpriteRenderer>();
+		
+		Texture2D texture = Resources.Load<Texture2D>("rect");
+		Sprite sprite = texture.ToSprite();
+		
+		m_background.sprite = sprite;
+		m_foreground.sprite = sprite;
+		m_background.color = Color.white;
+		m_foreground.color = m_objForegroundColor = new Color(.1f,.6f,1);
+
+		
+		m_background.transform.position = m_foreground.transform.position = transform.position;
+		m_background.transform.rotation = m_foreground.transform.rotation = transform.rotation;
+		
+		m_background.transform.parent = m_foreground.transform.parent = transform;
+		
+		m_background.sortingOrder = 810;
+		m_foreground.sortingOrder = 820;
+		EnergyMaxText.renderer.sortingOrder = 830;
+		EnergyMaxText.color = new Color(1.0f,.3f,0.0f);
+		EnergyMaxText.renderer.enabled = false;
+		m_background.transform.localScale = new Vector3(165.0f,30.0f,1.0f);
+		m_foreground.transform.localScale = new Vector3(150.0f,20.0f,1.0f);
+	}
+	public void Update()
+	{
+		if(EnergyMaxText.renderer.enabled)
+		{
+			float val = (Mathf.Sin(80.0f * Time.time) + 1.0f) * 0.5f;
+			EnergyMaxText.color = new Color(1.0f,val,0.0f);
+		}
+		if(m_nValue > 98)
+		{
+			float val = (Mathf.Sin(80.0f * Time.time) + 1.0f) * 0.5f;
+			m_foreground.color = new Color(1.0f,val,0.0f);
+		}
+		else
+		{
+			m_foreground.color = m_objForegroundColor;
+		}
+	}
+
+	public void SetValue(int value)
+	{
+		if(m_nValue == value)return;
+
+		m_nValue = value;
+		m_foreground.transform.localScale = new Vector3(150.0f*m_nValue/m_nMax,m_foreground.transform.localScale.y,1.0f);
+		
+		m_foreground.transform.position = new Vector3(m_background.transform.position.x,m_foreground.transform.position.y,m_foreground.transform.position.z);
+	}
+}

@@ -1,0 +1,8 @@
+public enum IOSDialogResult
+{
+    YES,
+    NO,
+    RATED,
+    REMIND,
+    DECLINED
+}

@@ -1,0 +1,3 @@
+public delegate void DataEventHandlerFunction(CEvent e);
+
+public delegate void EventHandlerFunction();

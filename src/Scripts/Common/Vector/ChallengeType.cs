@@ -1,0 +1,6 @@
+public enum ChallengeType
+{
+    ReachScore,
+    ReachScoreInTime,
+    None
+}

@@ -1,0 +1,6 @@
+public enum CoinSize
+{
+    Small,
+    Medium,
+    Large
+}

@@ -1,0 +1,8 @@
+public enum Direction4
+{
+    Left,
+    Up,
+    Right,
+    Down,
+    Max
+}

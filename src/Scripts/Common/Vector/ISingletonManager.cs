@@ -1,0 +1,4 @@
+public interface ISingletonManager
+{
+    void OnReceive(MetaManager.ManagerMessage message);
+}
