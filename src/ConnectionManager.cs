@@ -112,7 +112,7 @@ public class ConnectionManager : MonoBehaviour {
 	}
 
 	public delegate void DownloadCallback(WWW webRequest);
-	public void GetFile(string url, DownloadCallback callback) {
+	public void GetFile(string url, DownloadCallback callback = null) {
 		if (HasConnection()) {
 			StartCoroutine(GetFileCoroutine(url, callback));
 		} else if (callback != null) {

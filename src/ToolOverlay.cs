@@ -165,7 +165,7 @@ public class ToolOverlay : BaseOverlay {
     
     private void DecideNextState() {
         if(UserManager.NewGame || m_bTutorialMode) {
-            m_nextState = MainLogic.CurrentState == S.SinglePlayer || m_bTutorialMode ? S.Campaign : S.MultiPlayer;
+            m_nextState = MainLogic.CurrentState == S.SinglePlayer || m_bTutorialMode ? S.SinglePlayer : S.MultiPlayer;
         } else {
             m_nextState = S.Menu;
         }

@@ -54,6 +54,10 @@ public class PopupManager : MonoBehaviour
 		SPECIAL_BUY,
 		SPECIAL_BUY2,
 		SELLSHEET,
+		YES_NO,
+		YES_NO_COINS,
+		WITH_VIDEO,
+		BIG_IMAGE_WITH_TEXT,
 		DEFAULT
 	}
 	#region Static variables
@@ -708,7 +712,7 @@ public class PopupManager : MonoBehaviour
     {
         Show(title, message, buttons, callbacks, defaultIndex, PopupType.DEFAULT);
     }
-    public static void Show(string title, object[] message, string[] buttons, PopupCallback[] callbacks, int defaultIndex, PopupType type)
+    public static void Show(string title, object[] message, string[] buttons, PopupCallback[] callbacks, int defaultIndex = 1, PopupType type = PopupType.DEFAULT)
 	{
         if (SoundManager.GetInstance() != null)
         {
@@ -765,6 +769,7 @@ public class PopupManager : MonoBehaviour
 			s_messageRightRect = new Rect();
 			break;
 		case PopupType.IMAGES_AND_TEXT:
+		case PopupType.WITH_VIDEO: case PopupType.BIG_IMAGE_WITH_TEXT:
 			s_messageRect = new Rect(s_popupRect.x + popupBorder, s_nStartingY + 0.35f*s_nPopupRectHeightPadded, s_popupRect.width - 2 * popupBorder, s_nPopupRectHeightPadded*0.6f);
 			s_messageRightRect = new Rect(s_popupRect.center.x + s_nPopupRectHeightPadded * 0.04f, s_nStartingY + s_nPopupRectHeightPadded * 0.05f, s_nPopupRectHeightPadded * 0.3f, s_nPopupRectHeightPadded * 0.3f);
 			s_messageLeftRect = new Rect(s_popupRect.center.x - s_nPopupRectHeightPadded * 0.34f, s_nStartingY + s_nPopupRectHeightPadded * 0.05f, s_nPopupRectHeightPadded * 0.3f, s_nPopupRectHeightPadded * 0.3f);
@@ -806,6 +811,7 @@ public class PopupManager : MonoBehaviour
 			s_messageRect = new Rect(s_popupRect.x + popupBorder, s_messageLeftRect.yMax + s_nPopupRectHeightPadded * 0.05f, s_popupRect.width - 2 * popupBorder, s_messageFullRect.yMax - (s_messageLeftRect.yMax + s_nPopupRectHeightPadded * 0.05f));
 			s_messageRightRect = new Rect(default(Rect));
 			break;
+		case PopupType.YES_NO: case PopupType.YES_NO_COINS:
 		case PopupType.DEFAULT:
 			s_messageRect = new Rect(s_popupRect.x + popupBorder, s_nStartingY + 0.35f*s_nPopupRectHeightPadded, s_popupRect.width - 2 * popupBorder, s_nPopupRectHeightPadded*0.6f);
             s_messageRightRect = new Rect(s_popupRect.center.x, s_nStartingY + s_nPopupRectHeightPadded * 0.05f, s_nPopupRectHeightPadded * 0.3f, s_nPopupRectHeightPadded * 0.3f);

@@ -58,7 +58,7 @@ public class PurchaseOverlay : BaseOverlay
         m_moreCoinsTexture = (Texture)Resources.Load("purchase/add_coins", typeof(Texture));
 		m_addCoinsTexture = PurchaseManager.GetInstance().GetCoinTexture(CoinSize.Small);
 		m_topDividerTexture = SkinManager.GetTexture("topDivider");
-		m_backgroundColor = SkinManager.GetColor("ui", SkinManager.Color.Primary);
+		m_backgroundColor = SkinManager.GetColor("ui", 0);
 		
 		ScreenResized();
 		base.Start();
@@ -140,11 +140,11 @@ public class PurchaseOverlay : BaseOverlay
 		GuiManager.ShadowTexture(topDividerRect.Value, m_topDividerTexture, 
 				GuiManager.ShadowType.Small, ScaleMode.ScaleAndCrop);
 
-		GUI.color = SkinManager.GetColor("ui", SkinManager.Color.Primary);
+		GUI.color = SkinManager.GetColor("ui", 0);
 		GUI.Label(titleRect.Value, m_strTitle, m_titleStyle);
 
 		GUI.backgroundColor = m_backgroundColor;
-		GUI.color = SkinManager.GetColor("ui", SkinManager.Color.Primary);
+		GUI.color = SkinManager.GetColor("ui", 0);
 		
 		if(m_bQuitButton && PlayerPrefs.GetInt("FTUE_DONE", 0) == 1 &&
 			GUI.Button(backRect.Value, string.Empty, m_topStyle))
@@ -172,7 +172,7 @@ public class PurchaseOverlay : BaseOverlay
 		
 		GUI.color = Color.white;
 		GUI.DrawTexture(coinRect.Value, m_addCoinsTexture);
-		GUI.color = SkinManager.GetColor("ui", SkinManager.Color.Secondary);
+		GUI.color = SkinManager.GetColor("ui", 1);
 		GUI.Label(addCoinsRect.Value, new GUIContent(UserManager.GetCoins().ToString()), m_addCoinsStyle); 
 		
 		if(GUI.Button(buyCoinsRect.Value, string.Empty, m_addCoinsStyle) && UnityEngine.PlayerPrefs.GetInt("FTUE_DONE", 0) == 1 && ConnectionManager.HasConnection())

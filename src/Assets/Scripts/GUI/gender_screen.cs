@@ -165,7 +165,7 @@ public class GenderScreen : BaseMenu
 			// Show heart effect
 			if(m_bMenSelected)
 			{
-				Transform heart = EffectManager.GetInstance().Show("hearts", new Vector3(-3.0f, 0.8f, 0));
+				Transform heart = EffectManager.GetInstance().Show("hearts", new Vector3(-3.0f, 0.8f, 0)).transform;
 				heart.renderer.sortingOrder = 10;
 				
 				// Animate in
@@ -189,7 +189,7 @@ public class GenderScreen : BaseMenu
 			// Show heart effect
 			if(m_bWomenSelected)
 			{
-				Transform heart = EffectManager.GetInstance().Show("hearts", new Vector3(3.0f, 0.8f, 0));
+				Transform heart = EffectManager.GetInstance().Show("hearts", new Vector3(3.0f, 0.8f, 0)).transform;
 				heart.renderer.sortingOrder = 10;
 				
 				// Animate in

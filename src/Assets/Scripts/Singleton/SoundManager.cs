@@ -132,7 +132,7 @@ public class SoundManager : MonoBehaviour {
 	}
 	
 	// PLAYS A SFX SOUND //
-	public void PlaySound(string sound, bool loop) {
+	public void PlaySound(string sound, bool loop = false) {
 		
 		if(m_bMuted)
 			return;

@@ -9,4 +9,12 @@ public static class Texture2DExtension {
 
         return Sprite.Create(original, new Rect(0, 0, original.width, original.height), 0.5f * Vector2.one);
     }
+
+	public static Sprite ToSprite(Texture2D original, Rect rect) {
+        return Sprite.Create(original, rect, 0.5f * Vector2.one);
+    }
+
+	public static Texture2D Posterize(this Texture2D original, int levels) {
+        return ImageProcessor.Posterize(original, levels);
+    }
 }

@@ -17,6 +17,7 @@ public class PieTimer : MonoBehaviour {
 	}
 	
 	public void SetPieTimer(int timer) {
+		m_nTimer = timer;
 		if(timer > m_nInitialTimer*0.5f)
 			RightHalf.transform.rotation = Quaternion.Euler(0, 0, 180+360*(timer)/m_nInitialTimer);
 		else {

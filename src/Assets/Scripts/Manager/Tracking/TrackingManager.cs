@@ -16,7 +16,8 @@ public class TrackingManager : MonoBehaviour, ISingletonManager {
 	    Purchase,
 	    PurchaseComplete,
 	    Social,
-	    Misc
+	    Misc,
+	    ChallengesPlayed
     }
 
 	private static TrackingManager instance = null;

@@ -1,0 +1,71 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+public class CoreTests
+{
+    [Fact]
+    public void MultiplayerMessageRoundTripsAndRejectsBadLengths()
+    {
+        var init = new MultiplayerMessage("Ann", new[] { 1, 2, 3 }, new[] { 4 });
+        var back = new MultiplayerMessage(init.ToByteArray());
+        Assert.Equal(init, back);
+        Assert.Equal(MultiplayerMessage.MessageType.Init, back.Type);
+
+        byte[] bytes = new MultiplayerMessage("Bob", 7, PowerupManager.PowerupType.Slow).ToByteArray();
+        BitConverter.GetBytes(1000).CopyTo(bytes, 4);   // name length past the end
+        Assert.Throws<ArgumentOutOfRangeException>(() => new MultiplayerMessage(bytes));
+    }
+
+    public class Saved { public int Score; public string Name; }
+
+    [Fact]
+    public void PlayerPrefsSerializerKeepsAnObject()
+    {
+        Play.Start();
+        PlayerPrefsSerializer.SetObject("SAVED", new Saved { Score = 12, Name = "Ann" });
+        var back = PlayerPrefsSerializer.GetObject<Saved>("SAVED");
+        Assert.Equal(12, back.Score);
+        Assert.Equal("Ann", back.Name);
+        Assert.Null(PlayerPrefsSerializer.GetObject<Saved>("MISSING"));
+    }
+
+    [Fact]
+    public void ImageProcessorPosterizesAndResizes()
+    {
+        var tex = new Texture2D(8, 8);
+        for (int x = 0; x < 8; x++)
+            for (int y = 0; y < 8; y++)
+                tex.SetPixel(x, y, new Color(x / 8f, y / 8f, 0.5f, 1));
+        Texture2D poster = ImageProcessor.Posterize(tex, 2, false);
+        foreach (Color c in poster.GetPixels())
+            Assert.Contains(Mathf.Round(c.r * 100) / 100, new[] { 0f, 0.65f });
+        Texture2D small = ImageProcessor.ResizeTexture(tex, ImageProcessor.ImageFilterMode.Nearest, 4, 2);
+        Assert.Equal(4, small.width);
+        Assert.Equal(2, small.height);
+    }
+
+    [Fact]
+    public void ChallengeBuyAndCompleteAreKept()
+    {
+        Play.Start();
+        Play.ToLevel("GenderScreen");
+        var ch = new Challenge { Id = "test", Price = 100 };
+        int coins = UserManager.GetCoins();
+        ch.Buy(ScreenManager.GetInstance());
+        Assert.Equal("BOUGHT", PlayerPrefs.GetString("CH_test"));
+        Assert.Equal(coins - 100, UserManager.GetCoins());
+        ch.Complete(ScreenManager.GetInstance());
+        Assert.Equal("COMPLETED", PlayerPrefs.GetString("CH_test"));
+    }
+
+    [Fact]
+    public void ScreenManagerGoLoadsTheRegisteredLevel()
+    {
+        Play.Start();
+        Play.ToLevel("GenderScreen");
+        ScreenManager.GetInstance().Go("CopyrightScreen");
+        Play.ToLevel("CopyrightScreen", 200);
+        Assert.Equal("CopyrightScreen", ScreenManager.GetInstance().GetScreenName());
+    }
+}

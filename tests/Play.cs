@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Starts the game as the player does, in a fresh data folder, and drives it frame by frame.
+static class Play
+{
+    public static string Start(string prefs = null)
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "swipey-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        if (prefs != null)
+            File.WriteAllText(Path.Combine(dir, "PlayerPrefs.txt"), prefs);
+        Player.Setup(dir);
+        return dir;
+    }
+
+    public static void Frames(int n)
+    {
+        for (int i = 0; i < n; i++)
+            Engine.Step();
+    }
+
+    public static void Until(Func<bool> done, int max = 3000)
+    {
+        for (int i = 0; i < max && !done(); i++)
+            Engine.Step();
+        Assert.True(done(), "not reached in " + max + " frames; level " + Application.loadedLevelName);
+    }
+
+    public static void ToLevel(string level, int max = 3000)
+    {
+        Until(() => Application.loadedLevelName == level, max);
+        Frames(60);
+    }
+
+    public static GuiRecord Control(string text)
+    {
+        return Engine.LastGui.LastOrDefault(r => r.Text != null && r.Text.Trim() == text);
+    }
+
+    public static void Tap(string text)
+    {
+        GuiRecord r = Control(text);
+        Assert.True(r != null, "no control '" + text + "' on " + Application.loadedLevelName);
+        Engine.QueueTap(r.Rect.x + r.Rect.width / 2, r.Rect.y + r.Rect.height / 2);
+        Frames(3);
+    }
+}
