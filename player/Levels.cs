@@ -1,6 +1,5 @@
 // The start: Unity's scenes and prefabs, one builder a level, making in code the objects each level's components need.
 using System;
-using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
@@ -42,7 +41,7 @@ public static class Levels
 
     static GameObject Root(string name)
     {
-        return new GameObject(name);
+        return Node(name, null);
     }
 
     static GameObject Node(string name, GameObject parent)
@@ -126,11 +125,6 @@ public static class Levels
         return texture;
     }
 
-    static Font NewFont(string name)
-    {
-        return new Font(name);
-    }
-
     static GUISkin Skin()
     {
         if (s_skin != null)
@@ -176,7 +170,7 @@ public static class Levels
         Manager<TrackingManager>();
         MarketingManager marketing = Manager<MarketingManager>();
         marketing.ExcludeList = marketing.IncludeList = new string[0];
-        Manager<Wyvern>();
+        Manager<Wyvern>().UseServerPath = true;
         Manager<AppleManager>();
         Manager<SmartIAPListener>();
         Manager<SoakManager>();
@@ -188,7 +182,7 @@ public static class Levels
         Manager<TauntManager>();
         TextManager texts = Manager<TextManager>();
         texts.TextTemplate = Engine.BuildAsset(() => WithText(Node("TextTemplate", null)).gameObject).GetComponent<TextMesh>();
-        texts.MessageFont = NewFont("Message");
+        texts.MessageFont = new Font("Message");
 
         SoundManager sounds = Manager<SoundManager>();
         string[] clips = { "applause", "boo", "button", "collision", "failed", "magnet", "rewind", "slow", "speed", "swipe", "swoosh_in", "swoosh_out" };
@@ -230,8 +224,8 @@ public static class Levels
         popups.TimerContour = Tex("TimerContour");
         popups.CustomIcon = Tex("CustomIcon");
         popups.Dimmer = Tex("Dimmer");
-        popups.MessageFont = NewFont("Message");
-        popups.TitleFont = NewFont("Title");
+        popups.MessageFont = new Font("Message");
+        popups.TitleFont = new Font("Title");
         popups.DiskLeft = Disk("DiskLeft", popups.gameObject);
         popups.DiskRight = Disk("DiskRight", popups.gameObject);
 
@@ -331,6 +325,7 @@ public static class Levels
         tutorial.TextIntro = GText("TextIntro", tutorialObject, 0.5f, 0.7f);
         tutorial.TextSecondary = GText("TextSecondary", tutorialObject, 0.5f, 0.4f);
         tutorial.TextureMain = GTex("TextureMain", tutorialObject, 0.5f, 0.5f);
+        tutorial.TextureMain.texture = null;
         tutorial.TextureBackground = GTex("TextureBackground", tutorialObject, 0.5f, 0.5f);
         tutorial.TutorialIcons = Texes("TutorialIcon", ConstantManager.TUTORIAL_CORRECT_SWIPES.Length);
         tutorial.PowerupIcons = Texes("PowerupIcon", (int)PowerupManager.PowerupType.MaxPowerups);
@@ -366,11 +361,10 @@ public static class Levels
         EndGameScreen end = Level<EndGameScreen>("EndGameScreen");
         end.TauntText = Text("TauntText", null);
         end.TauntTextTitle = Text("TauntTextTitle", null);
-        GameObject container = end.ScoreContainer = Root("ScoreContainer");
-        container.transform.position = new Vector3(0, 0.62f, 0);
-        end.ScoreBackground = GTex("ScoreBackground", container, 0.5f, 0.62f);
-        end.ScoreText = GText("ScoreText", container, 0.5f, 0.62f);
-        end.CoinTexture = GTex("CoinTexture", container, 0.6f, 0.62f);
+        end.ScoreContainer = Root("ScoreContainer");
+        end.ScoreBackground = GTex("ScoreBackground", null, 0.5f, 0.62f);
+        end.ScoreText = GText("ScoreText", null, 0.5f, 0.62f);
+        end.CoinTexture = GTex("CoinTexture", null, 0.6f, 0.62f);
     }
 
     static void NameChange()
@@ -388,9 +382,9 @@ public static class Levels
             GameObject go = Node("Row", null);
             go.AddComponent<GUITexture>().texture = Tex("Row");
             RowElement row = go.AddComponent<RowElement>();
-            row.NumberText = GText("NumberText", go, 0.1f, 0);
-            row.NameText = GText("NameText", go, 0.4f, 0);
-            row.ScoreText = GText("ScoreText", go, 0.8f, 0);
+            row.NumberText = GText("NumberText", go, -0.4f, 0);
+            row.NameText = GText("NameText", go, -0.1f, 0);
+            row.ScoreText = GText("ScoreText", go, 0.3f, 0);
             return go;
         });
         screen.SpinningLoad = Spinner(Root("SpinningLoad")).gameObject;
@@ -428,6 +422,7 @@ public static class Levels
             item.Text = Text("Text", go);
             item.Text.transform.localPosition = new Vector3(0, -2.5f, 0);
             item.Sticker = SpriteObj("Sticker", go);
+            item.Sticker.transform.localPosition = new Vector3(1, 2, 1);
             if (build != null)
                 build(go, item);
             return go;
@@ -460,6 +455,7 @@ public static class Levels
             item.LockRibbon1 = SpriteObj("LockRibbon1", go);
             item.LockRibbon2 = SpriteObj("LockRibbon2", go);
             item.StopWatch = SpriteObj("StopWatch", go);
+            item.SecondsNumber.transform.parent = item.StopWatch.transform;   // the seconds show only on timed challenges
             item.Circle = SpriteObj("Circle", go);
             item.ButtonCoins = SpriteObj("ButtonCoins", go);
             item.RewardCoinIcon = SpriteObj("RewardCoinIcon", go);
@@ -498,6 +494,17 @@ public static class Levels
 
     static GameObject ThemeItem()
     {
-        return Card<CarouselItem>("ThemeItem", null);
+        return Card<ThemeCarouselItem>("ThemeItem", delegate (GameObject go, ThemeCarouselItem item)
+        {
+            item.Title = Text("Title", go);
+            item.Title.transform.localPosition = new Vector3(0, 2, 0);
+            item.Thumbnail = SpriteObj("Thumbnail", go);
+            item.Thumbnail.transform.localPosition = new Vector3(0, 0.5f, 0);
+            item.Description = Text("Description", go);
+            item.Description.transform.localPosition = new Vector3(0, -1.2f, 0);
+            item.TagText = Text("TagText", item.Sticker);
+            item.TagText.transform.localPosition = Vector3.zero;
+            item.ButtonCoins = SpriteObj("ButtonCoins", go);
+        });
     }
 }

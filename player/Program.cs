@@ -9,6 +9,7 @@ public static class Player
     public static int Main(string[] args)
     {
         string script = null;
+        int soak = 0;
         string data = Environment.GetEnvironmentVariable("SWIPEY_DATA");
         if (string.IsNullOrEmpty(data))
             data = "playerdata";
@@ -18,13 +19,20 @@ public static class Player
                 script = args[i + 1];
             else if (args[i] == "--data")
                 data = args[i + 1];
+            else if (args[i] == "--soak")
+                soak = int.Parse(args[i + 1]);
             else
             {
-                Console.Error.WriteLine("usage: player [--script FILE] [--data DIR]");
+                Console.Error.WriteLine("usage: player [--script FILE] [--data DIR] [--soak FRAMES]");
                 return 2;
             }
         }
         Setup(data);
+        if (soak > 0)
+        {
+            SoakManager.GetInstance().Run();
+            RunScript(new StringReader("wait " + soak));
+        }
         using (TextReader input = script == null ? Console.In : new StreamReader(script))
             RunScript(input);
         return 0;
@@ -102,12 +110,13 @@ public static class Player
         {
             if (!go.activeInHierarchy)
                 continue;
+            bool onScreen = OnScreen(go);
             SpriteRenderer sprite = go.GetComponent<SpriteRenderer>();
-            if (sprite != null && sprite.enabled && sprite.sprite != null && sprite.color.a > 0.01f)
+            if (onScreen && sprite != null && sprite.enabled && sprite.sprite != null && sprite.color.a > 0.01f)
                 output.WriteLine("  sprite " + go.name + " " + At(go) + " [" + (sprite.sprite.name != "" ? sprite.sprite.name : sprite.sprite.texture.name) + "]");
             TextMesh mesh = go.GetComponent<TextMesh>();
             Renderer meshRenderer = go.GetComponent<MeshRenderer>();
-            if (mesh != null && !string.IsNullOrEmpty(mesh.text) && (meshRenderer == null || meshRenderer.enabled) && mesh.color.a > 0.01f)
+            if (onScreen && mesh != null && !string.IsNullOrEmpty(mesh.text) && (meshRenderer == null || meshRenderer.enabled) && mesh.color.a > 0.01f)
                 output.WriteLine("  text " + go.name + " " + At(go) + Quote(mesh.text));
             GUIText guiText = go.GetComponent<GUIText>();
             if (guiText != null && guiText.enabled && !string.IsNullOrEmpty(guiText.text) && guiText.color.a > 0.01f)
@@ -127,6 +136,12 @@ public static class Player
     static string Quote(string text)
     {
         return string.IsNullOrEmpty(text) ? "" : " \"" + text.Replace("\n", "\\n") + "\"";
+    }
+
+    static bool OnScreen(GameObject go)
+    {
+        Vector3 p = Camera.main.WorldToScreenPoint(go.transform.position);
+        return p.x >= 0 && p.x <= Screen.width && p.y >= 0 && p.y <= Screen.height;
     }
 
     static string At(GameObject go)

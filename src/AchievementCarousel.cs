@@ -55,10 +55,14 @@ public class AchievementCarousel : BaseCarousel {
 	}
 	
 	IEnumerator WaitForAchievements() {
+		GameObject spinner = Instantiate(ScreenManager.GetInstance().GetSpinnerTemplate()) as GameObject;
+		spinner.GetComponent<SpinningLoad>().Init("", 0);
 		while(!AchievementManager.GetInstance().IsLoaded())
 			yield return null;
 		
+		Destroy(spinner);
 		InitAchievements();
+		base.Start();
 	}
 	
 	/// <summary>

@@ -404,6 +404,8 @@ public class ScoreOverlay : BaseOverlay {
         if(Social.localUser.authenticated) {
             Social.ReportScore(MainLogic.CurrentState == MainLogic.GameState.MultiPlayer ? PlayerPrefs.GetInt("WINS") : UserManager.LastScore, MainLogic.CurrentState == MainLogic.GameState.MultiPlayer ? "YOUR_MULTIPLAYER_LEADERBOARD_ID" : "YOUR_SINGLEPLAYER_LEADERBOARD_ID", null);
         }
+        ConnectionManager.GetInstance().GetFile(ConstantManager.LEADERBOARD_PUBLISH_PATH + "?id=" + WWW.EscapeURL(PlayerPrefs.GetString("UNIQUE_ID")) + "&name=" + WWW.EscapeURL(PlayerPrefs.GetString("ONLINE_NAME")) +
+            "&score=" + (MainLogic.CurrentState == MainLogic.GameState.MultiPlayer ? PlayerPrefs.GetInt("WINS") : UserManager.LastScore) + "&multiplayer=" + (MainLogic.CurrentState == MainLogic.GameState.MultiPlayer ? 1 : 0));
         
         if(UserManager.LastScore == 0)
             return;

@@ -98,6 +98,17 @@ public class ToolOverlay : BaseOverlay {
         
         if(!m_bVisible)
             return;
+        
+        DecideNextState();
+        m_currentState = m_nextState;
+        if(m_currentState == S.Menu || PopupManager.IsShowing())
+            return;
+        
+        foreach(KeyValuePair<KeyCode, PowerupManager.PowerupType> key in m_arrKeyMap) {
+            GamePowerup powerup = PowerupManager.GetInstance().GetPowerups()[(int)key.Value];
+            if(Input.GetKeyDown(key.Key) && powerup.IsPressable())
+                powerup.Callback(!m_bTutorialMode);
+        }
     }
     
     public void SetTutorial(bool tutorialMode, int buttonsShown) {
@@ -117,8 +128,20 @@ public class ToolOverlay : BaseOverlay {
             m_bStylesSet = true;
         }
         
+        if(m_currentState == S.SinglePlayer || m_currentState == S.MultiPlayer) {
+            DrawPowerupButtons();
+            return;
+        }
         DrawSettingsButton();
         DrawSocialButtons();
+    }
+    
+    private void DrawPowerupButtons() {
+        for(int i = 0; i < m_arrGamePowerups.Count && i < m_arrLeftButtons.Length; i++) {
+            if(m_bTutorialMode && i >= m_nButtonsShown)
+                break;
+            m_arrGamePowerups[i].DrawButton(m_arrLeftButtons[i].Value, !m_bTutorialMode, 1f);
+        }
     }
     
     private void DrawSocialButtons() {

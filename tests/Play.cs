@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -9,14 +11,41 @@ using Xunit;
 // Starts the game as the player does, in a fresh data folder, and drives it frame by frame.
 static class Play
 {
+    static List<(FieldInfo, object)> s_statics;
+
+    // A new process starts with the game's static fields as first initialised; tests share one process.
+    static void ResetStatics()
+    {
+        if (s_statics == null)
+        {
+            s_statics = new List<(FieldInfo, object)>();
+            foreach (Type t in typeof(MainLogic).Assembly.GetTypes())
+                if (!t.IsGenericTypeDefinition)
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (!f.IsLiteral && !f.IsInitOnly)
+                            s_statics.Add((f, f.GetValue(null)));
+        }
+        else
+            foreach (var (f, v) in s_statics)
+                f.SetValue(null, v);
+    }
+
     public static string Start(string prefs = null)
     {
+        ResetStatics();
         string dir = Path.Combine(Path.GetTempPath(), "swipey-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         if (prefs != null)
             File.WriteAllText(Path.Combine(dir, "PlayerPrefs.txt"), prefs);
         Player.Setup(dir);
         return dir;
+    }
+
+    // The game started again on the same data folder.
+    public static void Restart(string dir)
+    {
+        ResetStatics();
+        Player.Setup(dir);
     }
 
     public static void Frames(int n)

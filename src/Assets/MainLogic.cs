@@ -1119,6 +1119,12 @@ public class MainLogic : BaseScreen
             case PowerupManager.PowerupType.Magnet:
                 SoundManager.GetInstance().PlaySound("magnet", false);
                 break;
+            case PowerupManager.PowerupType.Flip:
+                Flip(true);
+                break;
+            case PowerupManager.PowerupType.RandomColor:
+                TriggerColorChange();
+                break;
         }
     }
 

@@ -2,9 +2,12 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using SimpleJSON;
+using GooglePlayGames;
+using GooglePlayGames.BasicApi.Multiplayer;
 
-// Online mode and the server leaderboard. The real-time match (rooms, messages) is not here yet.
-public class MultiplayerManager : MonoBehaviour
+// Online mode and the server leaderboard: the real-time match through Google Play Games (a room with one opponent,
+// whose messages go to MultiplayerLogic.MessageQueue), and the leaderboard from the server.
+public class MultiplayerManager : MonoBehaviour, RealTimeMultiplayerListener
 {
     public enum MultiplayerMode { PlayFriend, QuickMatch, PlayBot }
 
@@ -22,6 +25,8 @@ public class MultiplayerManager : MonoBehaviour
 
     private List<LeaderboardData> m_arrScores = new List<LeaderboardData>();
     private bool m_bDataReady = false;
+    private bool m_bConnected = false;
+    private bool m_bOpponentLeft = false;
 
     public static MultiplayerManager GetInstance()
     {
@@ -106,5 +111,102 @@ public class MultiplayerManager : MonoBehaviour
     public List<LeaderboardData> GetScore()
     {
         return m_arrScores;
+    }
+
+    // Quick match: any other waiting player; friend match: the invitation in MultiplayerLogic.InvitationId, or the
+    // oldest open one, or a new room for a friend to join.
+    public void StartMatch(MultiplayerMode mode)
+    {
+        m_bConnected = m_bOpponentLeft = false;
+        if (mode == MultiplayerMode.QuickMatch)
+        {
+            PlayGamesPlatform.Instance.RealTime.CreateQuickGame(1, 1, 0, this);
+        }
+        else if (MultiplayerLogic.InvitationId != string.Empty)
+        {
+            PlayGamesPlatform.Instance.RealTime.AcceptInvitation(MultiplayerLogic.InvitationId, this);
+            MultiplayerLogic.InvitationId = string.Empty;
+        }
+        else
+        {
+            PlayGamesPlatform.Instance.RealTime.GetAllInvitations(delegate(Invitation[] invitations)
+            {
+                if (invitations.Length > 0)
+                {
+                    MultiplayerLogic.InvitationId = invitations[0].InvitationId;
+                    StartMatch(mode);
+                }
+                else
+                {
+                    PlayGamesPlatform.Instance.RealTime.CreateWithInvitationScreen(1, 1, 0, this);
+                }
+            });
+        }
+    }
+
+    public void Send(MultiplayerMessage message)
+    {
+        if (m_bConnected)
+        {
+            PlayGamesPlatform.Instance.RealTime.SendMessageToAll(true, message.ToByteArray());
+        }
+    }
+
+    public void LeaveRoom()
+    {
+        m_bConnected = false;
+        PlayGamesPlatform.Instance.RealTime.LeaveRoom();
+    }
+
+    public bool IsConnected()
+    {
+        return m_bConnected;
+    }
+
+    public bool OpponentLeft()
+    {
+        return m_bOpponentLeft;
+    }
+
+    public string GetOwnId()
+    {
+        return PlayGamesPlatform.Instance.RealTime.GetSelf().ParticipantId;
+    }
+
+    public void OnRoomSetupProgress(float percent)
+    {
+    }
+
+    public void OnRoomConnected(bool success)
+    {
+        m_bConnected = success;
+        m_bOpponentLeft = !success;
+    }
+
+    public void OnLeftRoom()
+    {
+        m_bConnected = false;
+    }
+
+    public void OnPeersConnected(string[] participantIds)
+    {
+    }
+
+    public void OnPeersDisconnected(string[] participantIds)
+    {
+        m_bConnected = false;
+        m_bOpponentLeft = true;
+    }
+
+    public void OnRealTimeMessageReceived(bool isReliable, string senderId, byte[] data)
+    {
+        try
+        {
+            MultiplayerLogic.MessageQueue.Add(new MultiplayerMessage(data));
+        }
+        catch (System.ArgumentException)
+        {
+            Debug.LogWarning("Multiplayer message dropped: " + data.Length + " bytes");
+        }
     }
 }

@@ -110,6 +110,7 @@ public class ThemeManager : MonoBehaviour
         else
         {
             DownloadXml();
+            StartCoroutine(CoroutineGetFacebookThemes());
         }
 
         StartCoroutine(WaitTheme(callback));
@@ -274,6 +275,8 @@ public class ThemeManager : MonoBehaviour
                 t.Name = name;
                 t.Description = desc;
 
+                if (m_arrBoughtThemes != null && m_arrBoughtThemes.Contains(id))
+                    PlayerPrefs.SetInt("THEME_" + id, 1);
                 t.Bought = PlayerPrefs.GetInt("THEME_" + t.Id, 0) == 1;
 
                 m_arrThemes.Add(id, t);

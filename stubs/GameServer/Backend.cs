@@ -40,6 +40,7 @@ public class Backend
 	readonly Dictionary<string, string> m_userNames = new Dictionary<string, string>();
 	readonly Dictionary<string, List<string[]>> m_themes = new Dictionary<string, List<string[]>>();
 	readonly List<Score> m_scores = new List<Score>();
+	readonly Relay m_relay = new Relay();
 
 	public Backend(string dataPath)
 	{
@@ -81,6 +82,8 @@ public class Backend
 				m_gifts[user] = (m_gifts.ContainsKey(user) ? m_gifts[user] : 0) + int.Parse(Get(query, "coins"));
 				return Text("text/plain", "OK\n");
 			}
+			if (path.StartsWith("/realtime/"))
+				return Text("application/json", m_relay.Handle(path, query));
 			m_log.Add(method + " " + url);
 
 			if (path.EndsWith("/publishuser.php"))

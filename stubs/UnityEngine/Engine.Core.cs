@@ -35,6 +35,9 @@ namespace UnityEngine
 
         public static void Reset()
         {
+            // As when Unity quits: the scene's objects get OnDisable and OnDestroy.
+            foreach (GameObject go in s_objects.ToArray())
+                if (!go.m_asset && go.transform.parent == null) DestroyNow(go);
             foreach (GameObject go in s_objects)
             {
                 go.m_destroyed = true;
@@ -89,6 +92,7 @@ namespace UnityEngine
 
         public static void Step()
         {
+            WWW.WaitForRequests();
             FrameCount++;
             Time.s_deltaTime = Time.s_timeScale / 60f;
             Time.s_time += Time.s_deltaTime;

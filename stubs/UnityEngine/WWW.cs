@@ -50,15 +50,29 @@ namespace UnityEngine
         string m_error;
         string m_text;
 
+        // Requests in flight; each frame starts once they have ended, so runs repeat exactly however fast frames go.
+        static readonly List<Task> s_requests = new List<Task>();
+
         public WWW(string url)
         {
-            Task.Run(delegate { Fetch(url, null); });
+            lock (s_requests) s_requests.Add(Task.Run(delegate { Fetch(url, null); }));
         }
 
         public WWW(string url, WWWForm form)
         {
             HttpContent content = form.Content();
-            Task.Run(delegate { Fetch(url, content); });
+            lock (s_requests) s_requests.Add(Task.Run(delegate { Fetch(url, content); }));
+        }
+
+        internal static void WaitForRequests()
+        {
+            Task[] requests;
+            lock (s_requests)
+            {
+                requests = s_requests.ToArray();
+                s_requests.Clear();
+            }
+            Task.WaitAll(requests, 30000);
         }
 
         public bool isDone
@@ -100,6 +114,8 @@ namespace UnityEngine
 
         public static string EscapeURL(string s)
         {
+            if (s == null)
+                return null;
             StringBuilder result = new StringBuilder();
             foreach (byte b in Encoding.UTF8.GetBytes(s))
             {

@@ -61,6 +61,7 @@ public class GamePowerup
 	private Sprite m_toolBack;
 	private MainLogic m_mainLogic;
 	private GUIStyle m_toolStyle;
+	private BaseScreen.ButtonCallback m_cbBuyable;
 	#endregion
 
 
@@ -70,6 +71,7 @@ public class GamePowerup
 	public void SetBuyable(Texture2D button, BaseScreen.ButtonCallback callback, Color color, int price, int buttonDuration, string tracking)
 	{
 		m_bBuyable = true;
+		m_cbBuyable = callback;
 		m_strTrackingCode = tracking;
 		m_color = color;
 		m_nButtonPrice = price;
@@ -202,6 +204,8 @@ public class GamePowerup
 		
 		if(m_mainLogic != null)
 			m_mainLogic.ActivatePowerup(m_powerupType);
+		if(m_mainLogic != null && m_cbBuyable != null)
+			m_cbBuyable();
 	}
 	
 	public void Stop()
@@ -273,6 +277,7 @@ public class GamePowerup
 		m_powerupText.transform.position = text;
 
 		if(m_nButtonDisabledTimer >= 0) m_nButtonDisabledTimer--;
+		if(m_nButtonCanBuyTimer > 0) m_nButtonCanBuyTimer--;
 		if(!m_bInitiated) return;
 
 		m_fMainTimer -= Mathf.Clamp01(Time.smoothDeltaTime * (60f / Time.timeScale));
@@ -411,6 +416,20 @@ public class GamePowerup
 	
 	public void DrawButton(Rect rect, bool payForPurchase, float alpha)
 	{
+		if(m_toolStyle == null)
+		{
+			m_toolStyle = new GUIStyle();
+			m_toolStyle.alignment = TextAnchor.LowerCenter;
+			m_toolStyle.normal.textColor = Color.white;
+		}
+		Color color = m_nButtonCanBuyTimer > 0 ? new Color(1f, 0f, 0f) : m_color;
+		GUI.color = new Color(color.r, color.g, color.b, IsPressable() ? alpha : alpha * 0.4f);
+		GUI.DrawTexture(rect, m_toolBack.texture);
+		GUI.color = new Color(1f, 1f, 1f, alpha);
+		GUI.DrawTexture(rect, m_texButtonImage.texture);
+		string label = !IsPressable() ? (m_nButtonDisabledTimer / 60 + 1) + "s" : payForPurchase ? m_nButtonPrice.ToString() : string.Empty;
+		if(GUI.Button(rect, label, m_toolStyle) && IsPressable())
+			Callback(payForPurchase);
 	}
 	
 	public void Reset()

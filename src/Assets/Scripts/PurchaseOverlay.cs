@@ -152,10 +152,11 @@ public class PurchaseOverlay : BaseOverlay
 			BackButton();
 		}
 
+		Color countColor = SkinManager.GetColor("ui", 1);
 		if(m_nNotTimer > 0 || m_nHighlightTimer > 0)
 		{
 			float alpha = Mathf.PingPong (Time.time, 1.0f);
-			GUI.color = new Color(1f, alpha, alpha, 1f);
+			countColor = new Color(1f, alpha, alpha, 1f);
 		}
 		
 		if(m_nHighlightTimer > 0)
@@ -172,7 +173,7 @@ public class PurchaseOverlay : BaseOverlay
 		
 		GUI.color = Color.white;
 		GUI.DrawTexture(coinRect.Value, m_addCoinsTexture);
-		GUI.color = SkinManager.GetColor("ui", 1);
+		GUI.color = countColor;
 		GUI.Label(addCoinsRect.Value, new GUIContent(UserManager.GetCoins().ToString()), m_addCoinsStyle); 
 		
 		if(GUI.Button(buyCoinsRect.Value, string.Empty, m_addCoinsStyle) && UnityEngine.PlayerPrefs.GetInt("FTUE_DONE", 0) == 1 && ConnectionManager.HasConnection())

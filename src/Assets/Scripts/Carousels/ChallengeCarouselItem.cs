@@ -197,5 +197,28 @@ public class ChallengeCarouselItem : CarouselItem
     #endregion
     void FlipDescription()
     {
+        if (m_nCounter > 0)
+        {
+            m_nCounter--;
+            return;
+        }
+        m_nAlpha -= 0.05f;
+        if (m_nAlpha < -1f)
+        {
+            m_nAlpha = 1f;
+            m_bDescriptionSelect = !m_bDescriptionSelect;
+            m_nCounter = s_nPauseDuration;
+        }
+        float description = m_bDescriptionSelect == m_nAlpha > 0 ? Mathf.Abs(m_nAlpha) : 0f;
+        float attributes = m_bDescriptionSelect == m_nAlpha > 0 ? 0f : Mathf.Abs(m_nAlpha);
+        Description.color = new Color(Description.color.r, Description.color.g, Description.color.b, description);
+        foreach (TextMesh text in new TextMesh[] { CirclesNumber, SecondsNumber, DifficultyText, RewardText })
+        {
+            text.color = new Color(text.color.r, text.color.g, text.color.b, attributes);
+        }
+        foreach (GameObject icon in new GameObject[] { Circle, StopWatch, Difficulty })
+        {
+            icon.GetComponent<SpriteRenderer>().color = new Color(1f, 1f, 1f, attributes);
+        }
     }
 }

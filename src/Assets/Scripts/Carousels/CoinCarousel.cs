@@ -26,7 +26,7 @@ public class CoinCarousel : BaseCarousel {
                 continue;
             if (offer.PurchaseType == PurchaseType.ENDLESS && UserManager.NewGame && MainLogic.ChallengeData == null)
                 continue;
-            if (offer.PurchaseType == PurchaseType.FACEBOOK_INVITE && (AchievementManager.GetInstance().Get("FB_CONNECT") == 0||!bConnect))
+            if (offer.PurchaseType == PurchaseType.FACEBOOK_INVITE && (AchievementManager.GetInstance().Get("FB_CONNECT") <= 0||!bConnect))
                 continue;
             if (offer.PurchaseType == PurchaseType.FACEBOOK_CONNECT && AchievementManager.GetInstance().Get("FB_CONNECT") > 0)
                 continue;

@@ -63,6 +63,8 @@ public class SoakManager : MonoBehaviour {
 	public void Start() {
 		ParseScript();	
 		m_bLoaded = true;
+		if(DebugManager.Soak)
+			Run();
 		
 		m_textArea = new Rect(0, Screen.height - 40, Screen.width, 20);
 	}

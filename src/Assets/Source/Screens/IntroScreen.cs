@@ -75,6 +75,9 @@ public class IntroScreen : BaseScreen
         m_nActionCounter++;
         SkinManager.GetInstance().Init(new Util.GenericCallback(OnActionComplete));
 
+        m_nActionCounter++;
+        ThemeManager.GetInstance().Init(new Util.GenericCallback(OnActionComplete));
+
         if (PlayerPrefs.GetInt("PREMIUM") == 1)
         {
             PopupManager.Show("TXT_TITLE_PREMIUM", "TXT_PREMIUM_REWARD", "OK", delegate()

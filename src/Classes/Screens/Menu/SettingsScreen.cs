@@ -42,6 +42,7 @@ public class SettingsScreen : BaseMenu
 
         AddButton(nIndex ++, BaseButton.ButtonMode.NormalButton, "TXT_MAIN_SOUND", "buttons/button_sound", SetMute, false);
         AddButton(nIndex ++, BaseButton.ButtonMode.NormalButton, "CHANGE PROFILE".NL(), "buttons/button_tutorial", GoToGenderScreen);
+        AddButton(nIndex ++, new GUIContent(" Copyright"), GoToCopyright, true);
 
         m_userLabelRect = new Rect(Screen.width * 0.15f, Screen.height * .7f, Screen.width * 0.3f, Screen.height * 0.1f);
         m_userRect = new Rect(Screen.width * 0.15f, Screen.height * .74f, Screen.width * 0.3f, Screen.height * 0.1f);

@@ -28,5 +28,6 @@ public class ThemeCarousel : BaseCarousel
         }
 
         OverlayManager.GetInstance().GetOverlay("PurchaseOverlay").GetComponent<PurchaseOverlay>().ChangeColor(ConstantManager.COLORS[0]);
+        base.Start();
     }
 }

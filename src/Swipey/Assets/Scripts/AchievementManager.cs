@@ -205,7 +205,10 @@ public class AchievementManager : MonoBehaviour {
 
 	public void NewGame()
 	{
-
+		foreach(string target in new List<string>(m_arrTargets.Keys))
+		{
+			if(target.EndsWith("_GAME")) m_arrTargets[target] = 0;
+		}
 	}
 
 	public AchievementData[] GetAchievements()

@@ -442,7 +442,7 @@ public class MarketingManager : MonoBehaviour, ISingletonManager
 	
 	public bool ShowAdxmiInterstitial()
 	{
-		if(SkinManager.HasFeature("ADXMI"))
+		if(SkinManager.HasFeature("ADXMI") && this.m_adxmi != null)
 		{	
 			m_adxmi.Call("requestVideoAd", this.m_activity, null);
 		}

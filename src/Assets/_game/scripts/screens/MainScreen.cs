@@ -23,6 +23,8 @@ public class MainScreen : BaseMenu {
 
 		AddButton (1, BaseButton.ButtonMode.BigButton, "TXT_MENU_CHALLENGE", "buttons/button_just_play", Challenge);
 		AddButton (2, BaseButton.ButtonMode.NormalButton, "TXT_MENU_JUSTPLAY", "buttons/button_challenge",JustPlay);
+		if (ConstantManager.ShowStore) AddButton (0, BaseButton.ButtonMode.NormalButton, "TXT_MENU_EXTRAS", "buttons/button_get_coins", "PurchaseScreen");
+		if (ConstantManager.ShowOnline) AddButton (4, BaseButton.ButtonMode.NormalButton, "TXT_MENU_ONLINE", "buttons/button_online_challenge", "OnlineScreen");
 		AddButton (3, BaseButton.ButtonMode.SmallButtonLeft, null, "buttons/button_score", UserManager.LeaderboardScreenCallback, smallpadding);
 		AddButton (3, BaseButton.ButtonMode.SmallButtonRight, null, "buttons/button_achievements", AchievementManager.AchievementScreenCallback, smallpadding);
 		

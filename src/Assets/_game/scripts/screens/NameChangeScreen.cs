@@ -43,7 +43,7 @@ public class NameChangeScreen : BaseMenu{
 	}
 
 	private void SaveName () {
-		if (m_strUserName == null || m_strUserName == string.Empty || m_strUserName == "TXT_CHANGENAME_PROMPT".L()) m_strUserName = "SwipeyPlayer";
+		if (m_strUserName == null || m_strUserName.Trim() == string.Empty || m_strUserName == "TXT_CHANGENAME_PROMPT".L()) m_strUserName = "SwipeyPlayer";
 		m_strUserName = m_strUserName.Replace (" ", string.Empty).Replace ("\t",string.Empty);
 		PlayerPrefs.SetString("ONLINE_NAME", m_strUserName);
 		UserManager.PublishUser (this, m_strUserName, FB.UserId);
