@@ -12,6 +12,7 @@ public class OnlineTests
         int coins = UserManager.GetCoins();
         Play.Until(() => Play.Control("Surprise!") != null);
         Assert.Equal(coins + 500, UserManager.GetCoins());
+        Assert.NotNull(Play.Control("500").TextureName);   // "$c|500": the amount with its coin icon
         Play.Tap("Accept");
         Play.ToLevel("GenderScreen");
         Assert.True(ConnectionManager.HasConnection());

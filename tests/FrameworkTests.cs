@@ -1,0 +1,53 @@
+using UnityEngine;
+using Xunit;
+
+public class FrameworkTests
+{
+    const string Returning = "i SELECT_GENDER 1\ni SELECT_MEN 1\ni FTUE_DONE 1\n";
+
+    [Fact]
+    public void MenuButtonsRunTheirCallbacksAndOverlaysHideAndShow()
+    {
+        Server.Stop();
+        Play.Start(Returning);
+        Play.ToLevel("MainScreen");
+        string coins = UserManager.GetCoins().ToString();
+        OverlayManager.GetInstance().SetVisible(false, "PurchaseOverlay");
+        Play.Frames(60);
+        Assert.Null(Play.Control(coins));
+        OverlayManager.GetInstance().SetVisible(true, "PurchaseOverlay");
+        Play.Frames(60);
+        Assert.NotNull(Play.Control(coins));
+
+        Play.Tap("Challenges");
+        Play.ToLevel("ChallengeCarousel");
+    }
+
+    [Fact]
+    public void AnAnimationReachesItsTargetAndCallsBack()
+    {
+        Play.Start();
+        Play.ToLevel("GenderScreen");
+        var box = new GameObject("box");
+        bool done = false;
+        AnimationManager.GetInstance().StartAnimation(box, new Vector3(2, 1, 0), Vector3.one * 3, Quaternion.identity, 30,
+            AnimationManager.AnimationType.EaseIO, delegate { done = true; });
+        Play.Frames(15);
+        Assert.False(done);
+        Assert.InRange(box.transform.position.x, 0.1f, 1.9f);
+        Play.Frames(20);
+        Assert.True(done);
+        Assert.Equal(new Vector3(2, 1, 0), box.transform.position);
+        Assert.Equal(3f, box.transform.localScale.x);
+    }
+
+    [Fact]
+    public void TextsAreLocalisedUnlessFinal()
+    {
+        Play.Start();
+        Assert.Equal("Accept", "ACCEPT".L());
+        Assert.Equal("?[NO_SUCH_KEY]", "NO_SUCH_KEY".L());
+        Assert.Equal("ACCEPT", "ACCEPT".NL().L());
+        Assert.Equal("a\nb", "a|b".Convert());
+    }
+}
