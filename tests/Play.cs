@@ -13,13 +13,13 @@ static class Play
 {
     static List<(FieldInfo, object)> s_statics;
 
-    // A new process starts with the game's static fields as first initialised; tests share one process.
+    // A new process starts with the game's and plug-ins' static fields as first initialised; tests share one process.
     static void ResetStatics()
     {
         if (s_statics == null)
         {
             s_statics = new List<(FieldInfo, object)>();
-            foreach (Type t in typeof(MainLogic).Assembly.GetTypes())
+            foreach (Type t in typeof(MainLogic).Assembly.GetTypes().Concat(typeof(FB).Assembly.GetTypes()))
                 if (!t.IsGenericTypeDefinition)
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                         if (!f.IsLiteral && !f.IsInitOnly)

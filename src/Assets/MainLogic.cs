@@ -153,7 +153,7 @@ public class MainLogic : BaseScreen
             IntroTutorial.TextIntro.enabled = false;
         }
 
-        OverlayManager.GetInstance().SetVisible(false, "ToolOverlay");
+        OverlayManager.GetInstance().SetVisible(m_bChallengeMode && ChallengeData.AllowPurchases, "ToolOverlay");
 
         if (DefaultState == GameState.MultiPlayer)
         {
@@ -730,6 +730,8 @@ public class MainLogic : BaseScreen
         {
             return;
         }
+        if(m_objCurrentCircle == null && m_arrCircles.Count > 0 && SoakManager.GetInstance() != null && SoakManager.GetInstance().IsRunning())
+            m_objCurrentCircle = m_arrCircles[0];
 
         if(m_bSwitchingLives || m_objCurrentCircle == null)
         {
