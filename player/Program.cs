@@ -35,6 +35,8 @@ public static class Player
         }
         using (TextReader input = script == null ? Console.In : new StreamReader(script))
             RunScript(input);
+        if (!Engine.QuitRequested)
+            Application.Quit();
         return 0;
     }
 

@@ -288,8 +288,9 @@ public class DebugManager : MonoBehaviour {
 	private System.DateTime oldTime;
 
 	public void OnLevelWasLoaded(int level) {
-		TotalTimeInSeconds += (int)(System.DateTime.Now - oldTime).TotalSeconds;
-		oldTime =  System.DateTime.Now;
+		int seconds = (int)(System.DateTime.Now - oldTime).TotalSeconds;
+		TotalTimeInSeconds += seconds;
+		oldTime = oldTime.AddSeconds(seconds);
 	}
 
 }

@@ -26,8 +26,11 @@ static class Play
                             s_statics.Add((f, f.GetValue(null)));
         }
         else
+        {
+            Engine.Reset();   // the last game ends first, with its own statics
             foreach (var (f, v) in s_statics)
                 f.SetValue(null, v);
+        }
     }
 
     public static string Start(string prefs = null)

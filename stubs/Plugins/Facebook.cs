@@ -76,7 +76,7 @@ public static class FB
             Dictionary<string, string> post = formData != null ? new Dictionary<string, string>(formData) : new Dictionary<string, string>();
             post["kind"] = "api";
             post["query"] = query;
-            Posted.Add(post);
+            Post(post);
             result.Text = "{\"success\":true}";
         }
         else if (path == "/me" || path == "me")
@@ -105,7 +105,7 @@ public static class FB
         }
         else
         {
-            Posted.Add(new Dictionary<string, string> {
+            Post(new Dictionary<string, string> {
                 { "kind", "feed" }, { "toId", toId }, { "link", link }, { "linkName", linkName }, { "linkCaption", linkCaption },
                 { "linkDescription", linkDescription }, { "picture", picture }, { "mediaSource", mediaSource },
                 { "actionName", actionName }, { "actionLink", actionLink }, { "reference", reference } });
@@ -123,13 +123,27 @@ public static class FB
         }
         else
         {
-            Posted.Add(new Dictionary<string, string> {
+            Post(new Dictionary<string, string> {
                 { "kind", "apprequest" }, { "message", message }, { "to", to != null ? string.Join(",", to) : string.Empty },
                 { "filters", filters }, { "excludeIds", excludeIds != null ? string.Join(",", excludeIds) : string.Empty },
                 { "maxRecipients", maxRecipients.HasValue ? maxRecipients.Value.ToString() : string.Empty }, { "data", data }, { "title", title } });
             result.Text = MiniJSON.Json.Serialize(new Dictionary<string, object> { { "request", Posted.Count.ToString() }, { "to", to ?? new string[0] } });
         }
         Answer(callback, result);
+    }
+
+    private static void Post(Dictionary<string, string> post)
+    {
+        Posted.Add(post);
+        List<string> fields = new List<string>();
+        foreach (KeyValuePair<string, string> field in post)
+        {
+            if (!string.IsNullOrEmpty(field.Value))
+            {
+                fields.Add(field.Key + "=" + field.Value.Replace("\n", "\\n"));
+            }
+        }
+        Debug.Log("Facebook received: " + string.Join(" ", fields));
     }
 
     private static void Answer(FacebookDelegate callback, FBResult result)

@@ -41,7 +41,7 @@ namespace UnityEngine
 
         public static void LoadLevel(int index) { Engine.RequestLevel(index); }
 
-        public static void OpenURL(string url) { Engine.OpenedUrls.Add(url); }
+        public static void OpenURL(string url) { Engine.OpenedUrls.Add(url); Debug.Log("Application.OpenURL: " + url); }
 
         public static void Quit()
         {

@@ -584,7 +584,8 @@ public class PopupManager : MonoBehaviour
 	}
 	public static void ExecuteDefault()
 	{
-		instance.Execute( m_sDefaultIndex );
+		// a popup with one button accepts it
+		instance.Execute( instance.m_arrButtonStrings != null && instance.m_arrButtonStrings.Length == 1 ? 0 : m_sDefaultIndex );
 	}
 	private void Execute(int index)
 	{
@@ -768,8 +769,13 @@ public class PopupManager : MonoBehaviour
 			s_messageRect = new Rect(s_popupRect.center.x - s_popupRect.width * 0.5f, s_popupRect.center.y + s_popupRect.height * 0.2f, s_popupRect.width, s_popupRect.height * 0.28f );
 			s_messageRightRect = new Rect();
 			break;
+		case PopupType.BIG_IMAGE_WITH_TEXT:
+			s_messageRect = new Rect(s_popupRect.x + popupBorder, s_nStartingY + 0.47f*s_nPopupRectHeightPadded, s_popupRect.width - 2 * popupBorder, s_nPopupRectHeightPadded*0.35f);
+			s_messageRightRect = new Rect(s_popupRect.center.x + s_nPopupRectHeightPadded * 0.02f, s_nStartingY, s_nPopupRectHeightPadded * 0.45f, s_nPopupRectHeightPadded * 0.45f);
+			s_messageLeftRect = iconsInText < 2 ? new Rect(s_popupRect.x + popupBorder, s_nStartingY, s_popupRect.width - 2 * popupBorder, s_nPopupRectHeightPadded * 0.45f) : new Rect(s_popupRect.center.x - s_nPopupRectHeightPadded * 0.47f, s_nStartingY, s_nPopupRectHeightPadded * 0.45f, s_nPopupRectHeightPadded * 0.45f);
+			break;
 		case PopupType.IMAGES_AND_TEXT:
-		case PopupType.WITH_VIDEO: case PopupType.BIG_IMAGE_WITH_TEXT:
+		case PopupType.WITH_VIDEO:
 			s_messageRect = new Rect(s_popupRect.x + popupBorder, s_nStartingY + 0.35f*s_nPopupRectHeightPadded, s_popupRect.width - 2 * popupBorder, s_nPopupRectHeightPadded*0.6f);
 			s_messageRightRect = new Rect(s_popupRect.center.x + s_nPopupRectHeightPadded * 0.04f, s_nStartingY + s_nPopupRectHeightPadded * 0.05f, s_nPopupRectHeightPadded * 0.3f, s_nPopupRectHeightPadded * 0.3f);
 			s_messageLeftRect = new Rect(s_popupRect.center.x - s_nPopupRectHeightPadded * 0.34f, s_nStartingY + s_nPopupRectHeightPadded * 0.05f, s_nPopupRectHeightPadded * 0.3f, s_nPopupRectHeightPadded * 0.3f);

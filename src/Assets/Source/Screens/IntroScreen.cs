@@ -189,8 +189,9 @@ public class IntroScreen : BaseScreen
     private void SetMainVariables()
     {
         var wyvern = Wyvern.GetInstance(); 
-        if (wyvern != null)
+        if (wyvern != null && wyvern.ServerRequest != string.Empty)
         {
+            wyvern.SetStatics(typeof(ConstantManager));
         }
     }
 }
