@@ -1,5 +1,5 @@
-// Stand-in for Stan's Assets "iOS Native" Game Center (GameCenterManager, GameCenterMultiplayer, CEvent): listeners are
-// kept, and an event reaches them only when something calls dispatch.
+// Stand-in for Stan's Assets "iOS Native" Game Center (GameCenterManager, GameCenterMultiplayer, CEvent): init signs the
+// local user in; other events reach their listeners only when something calls dispatch.
 using System;
 using System.Collections.Generic;
 
@@ -49,10 +49,14 @@ public static class GameCenterManager
     public static readonly EventDispatcher dispatcher = new EventDispatcher();
     public static bool IsInitialized;
 
-    // No Game Center here: nothing answers, so neither the authenticated nor the failed event comes by itself.
+    // Signs the local user in, as Game Center does when asked.
     public static void init()
     {
         IsInitialized = true;
+        UnityEngine.Social.localUser.Authenticate(delegate(bool ok)
+        {
+            dispatcher.dispatch(ok ? "game_center_player_authenticated" : "game_center_player_authentification_failed");
+        });
     }
 }
 
