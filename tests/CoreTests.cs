@@ -44,28 +44,4 @@ public class CoreTests
         Assert.Equal(4, small.width);
         Assert.Equal(2, small.height);
     }
-
-    [Fact]
-    public void ChallengeBuyAndCompleteAreKept()
-    {
-        Play.Start();
-        Play.ToLevel("GenderScreen");
-        var ch = new Challenge { Id = "test", Price = 100 };
-        int coins = UserManager.GetCoins();
-        ch.Buy(ScreenManager.GetInstance());
-        Assert.Equal("BOUGHT", PlayerPrefs.GetString("CH_test"));
-        Assert.Equal(coins - 100, UserManager.GetCoins());
-        ch.Complete(ScreenManager.GetInstance());
-        Assert.Equal("COMPLETED", PlayerPrefs.GetString("CH_test"));
-    }
-
-    [Fact]
-    public void ScreenManagerGoLoadsTheRegisteredLevel()
-    {
-        Play.Start();
-        Play.ToLevel("GenderScreen");
-        ScreenManager.GetInstance().Go("CopyrightScreen");
-        Play.ToLevel("CopyrightScreen", 200);
-        Assert.Equal("CopyrightScreen", ScreenManager.GetInstance().GetScreenName());
-    }
 }

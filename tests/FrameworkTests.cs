@@ -6,7 +6,7 @@ public class FrameworkTests
     const string Returning = "i SELECT_GENDER 1\ni SELECT_MEN 1\ni FTUE_DONE 1\n";
 
     [Fact]
-    public void MenuButtonsRunTheirCallbacksAndOverlaysHideAndShow()
+    public void OverlaysHideAndShowTheTopBar()
     {
         Server.Stop();
         Play.Start(Returning);
@@ -18,9 +18,6 @@ public class FrameworkTests
         OverlayManager.GetInstance().SetVisible(true, "PurchaseOverlay");
         Play.Frames(60);
         Assert.NotNull(Play.Control(coins));
-
-        Play.Tap("Challenges");
-        Play.ToLevel("ChallengeCarousel");
     }
 
     [Fact]

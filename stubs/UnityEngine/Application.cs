@@ -27,8 +27,6 @@ namespace UnityEngine
 
         public static string loadedLevelName { get { return s_levelName; } }
 
-        public static int loadedLevel { get { return s_level; } }
-
         public static int targetFrameRate { get; set; } = -1;
 
         public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
@@ -38,8 +36,6 @@ namespace UnityEngine
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 
         public static void LoadLevel(string name) { Engine.RequestLevel(name); }
-
-        public static void LoadLevel(int index) { Engine.RequestLevel(index); }
 
         public static void OpenURL(string url) { Engine.OpenedUrls.Add(url); Debug.Log("Application.OpenURL: " + url); }
 

@@ -57,7 +57,6 @@ namespace UnityEngine
             QuitRequested = false;
             OpenedUrls.Clear();
             Time.s_time = 0f;
-            Time.s_realtime = 0f;
             Time.s_timeScale = 1f;
             Time.s_deltaTime = 1f / 60f;
             Random.seed = 0;
@@ -96,7 +95,6 @@ namespace UnityEngine
             FrameCount++;
             Time.s_deltaTime = Time.s_timeScale / 60f;
             Time.s_time += Time.s_deltaTime;
-            Time.s_realtime += 1f / 60f;
             Input.NewFrame();
             GUI.NewFrame();
             foreach (MonoBehaviour b in Behaviours())
@@ -146,14 +144,6 @@ namespace UnityEngine
         }
 
         // Levels
-
-        internal static void RequestLevel(int index)
-        {
-            if (index < 0 || index >= s_levelNames.Count)
-                Debug.LogError("Level " + index + " couldn't be loaded because it has not been added to the build settings.");
-            else
-                s_pendingLevel = index;
-        }
 
         internal static void RequestLevel(string name)
         {

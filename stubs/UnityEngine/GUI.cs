@@ -15,7 +15,6 @@ namespace UnityEngine
         public string text { get; set; }
         public Texture image { get; set; }
 
-        public GUIContent() { text = ""; }
         public GUIContent(string text) { this.text = text; }
         public GUIContent(Texture image) { text = ""; this.image = image; }
         public GUIContent(string text, Texture image) { this.text = text; this.image = image; }
@@ -201,10 +200,6 @@ namespace UnityEngine
             Record("TextField", position, text, null, skin.textField);
             return text;
         }
-
-        public static void BeginGroup(Rect position) { PushGroup(position, Vector2.zero); }
-
-        public static void EndGroup() { PopGroup(); }
 
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect)
         {

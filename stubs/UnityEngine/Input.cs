@@ -42,18 +42,14 @@ namespace UnityEngine
         internal static string s_frameText = "";
 
         public static Touch[] touches { get { return (Touch[])s_touches.Clone(); } }
-        public static int touchCount { get { return s_touches.Length; } }
-        public static Touch GetTouch(int index) { return s_touches[index]; }
 
         public static Vector3 mousePosition { get { return s_mousePosition; } }
 
         public static bool GetMouseButton(int button) { return button == 0 && s_mouseHeld; }
         public static bool GetMouseButtonDown(int button) { return button == 0 && s_mouseDown; }
-        public static bool GetMouseButtonUp(int button) { return button == 0 && s_mouseUp; }
 
         public static bool GetKey(KeyCode key) { return s_keysDown.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return s_keysDown.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return s_keysUp.Contains(key); }
 
         // Unity's default input manager: Fire1 = mouse 0 or left ctrl, Fire2 = mouse 1 or left alt, Fire3 = mouse 2 or left cmd.
         static void ButtonKeys(string buttonName, out int mouse, out KeyCode key)
@@ -79,13 +75,6 @@ namespace UnityEngine
             int mouse; KeyCode key;
             ButtonKeys(buttonName, out mouse, out key);
             return GetMouseButtonDown(mouse) || GetKeyDown(key);
-        }
-
-        public static bool GetButtonUp(string buttonName)
-        {
-            int mouse; KeyCode key;
-            ButtonKeys(buttonName, out mouse, out key);
-            return GetMouseButtonUp(mouse) || GetKeyUp(key);
         }
 
         internal static void NewFrame()

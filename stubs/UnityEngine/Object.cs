@@ -13,8 +13,6 @@ namespace UnityEngine
 
         public virtual string name { get { return m_name; } set { m_name = value; } }
 
-        public int GetInstanceID() { return m_id; }
-
         public override int GetHashCode() { return m_id; }
 
         public override bool Equals(object other)
@@ -38,8 +36,6 @@ namespace UnityEngine
         public static implicit operator bool(Object o) { return !IsNull(o); }
 
         public static void Destroy(Object obj) { Engine.DestroyLater(obj, 0f); }
-
-        public static void Destroy(Object obj, float t) { Engine.DestroyLater(obj, t); }
 
         public static void DestroyObject(Object obj) { Engine.DestroyLater(obj, 0f); }
 

@@ -120,8 +120,6 @@ namespace UnityEngine
 
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
 
-        public bool orthographic { get; set; } = true;
-
         public float orthographicSize { get; set; } = 5f;
 
         public float aspect { get { return (float)Screen.width / Screen.height; } }
@@ -159,18 +157,6 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         internal virtual bool OverlapPoint(Vector2 p) { return false; }
-    }
-
-    public sealed class BoxCollider2D : Collider2D
-    {
-        public Vector2 size { get; set; } = new Vector2(1f, 1f);
-
-        internal override bool OverlapPoint(Vector2 p)
-        {
-            Vector3 c = transform.position;
-            Vector3 s = transform.lossyScale;
-            return System.Math.Abs(p.x - c.x) <= System.Math.Abs(size.x * s.x) / 2f && System.Math.Abs(p.y - c.y) <= System.Math.Abs(size.y * s.y) / 2f;
-        }
     }
 
     public sealed class CircleCollider2D : Collider2D

@@ -48,11 +48,6 @@ namespace UnityEngine
         {
             Engine.SocialUIShown.Add("achievements");
         }
-
-        public static void ShowLeaderboardUI()
-        {
-            Engine.SocialUIShown.Add("leaderboard");
-        }
     }
 }
 

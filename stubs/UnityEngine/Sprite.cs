@@ -6,7 +6,6 @@ namespace UnityEngine
         Texture2D m_texture;
         Rect m_rect;
         internal Vector2 m_pivot;            // normalised, as passed to Create
-        internal float m_pixelsToUnits = 100f;
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {

@@ -38,13 +38,6 @@ namespace UnityEngine
         public override int height { get { return m_height; } }
         public TextureFormat format { get { return m_format; } }
 
-        public Color GetPixel(int x, int y)
-        {
-            x = Mathf.Clamp(x, 0, m_width - 1);
-            y = Mathf.Clamp(y, 0, m_height - 1);
-            return m_pixels[y * m_width + x];
-        }
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x < 0 || y < 0 || x >= m_width || y >= m_height) return;
@@ -78,14 +71,6 @@ namespace UnityEngine
 
         // Pixels are kept live, so there is nothing to upload.
         public void Apply() { }
-
-        public bool Resize(int width, int height)
-        {
-            m_width = width;
-            m_height = height;
-            m_pixels = new Color[width * height];
-            return true;
-        }
 
         public bool LoadImage(byte[] data)
         {

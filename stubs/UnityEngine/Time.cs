@@ -4,7 +4,6 @@ namespace UnityEngine
     public sealed class Time
     {
         internal static float s_time;
-        internal static float s_realtime;
         internal static float s_timeScale = 1f;
         internal static float s_deltaTime = 1f / 60f;
 
@@ -19,9 +18,5 @@ namespace UnityEngine
             get { return s_timeScale; }
             set { s_timeScale = value > 0.0001f ? value : 0.0001f; }
         }
-
-        public static float realtimeSinceStartup { get { return s_realtime; } }
-
-        public static int frameCount { get { return Engine.FrameCount; } }
     }
 }

@@ -58,17 +58,6 @@ namespace UnityEngine
 
         internal Transform root { get { return m_parent == null ? this : m_parent.root; } }
 
-        public int childCount { get { return m_children.Count; } }
-
-        public Transform GetChild(int index) { return m_children[index]; }
-
-        public Transform Find(string name)
-        {
-            foreach (Transform child in m_children)
-                if (child.name == name) return child;
-            return null;
-        }
-
         public void Rotate(Vector3 eulerAngles) { m_localRotation = m_localRotation * Quaternion.Euler(eulerAngles); }
 
         internal void SetParentKeepLocal(Transform value)

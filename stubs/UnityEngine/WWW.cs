@@ -11,13 +11,7 @@ namespace UnityEngine
 {
     public sealed class WWWForm
     {
-        List<KeyValuePair<string, string>> m_fields = new List<KeyValuePair<string, string>>();
         List<object[]> m_files = new List<object[]>();
-
-        public void AddField(string fieldName, string value)
-        {
-            m_fields.Add(new KeyValuePair<string, string>(fieldName, value));
-        }
 
         public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
         {
@@ -26,11 +20,7 @@ namespace UnityEngine
 
         internal HttpContent Content()
         {
-            if (m_files.Count == 0)
-                return new FormUrlEncodedContent(m_fields);
             MultipartFormDataContent content = new MultipartFormDataContent();
-            foreach (KeyValuePair<string, string> field in m_fields)
-                content.Add(new StringContent(field.Value), field.Key);
             foreach (object[] file in m_files)
             {
                 ByteArrayContent part = new ByteArrayContent((byte[])file[1]);
