@@ -25,7 +25,7 @@ namespace UnityEngine
         static bool s_loading;
         static List<GameObject> s_objects = new List<GameObject>();
         static List<MonoBehaviour> s_deferred = new List<MonoBehaviour>();
-        static List<KeyValuePair<Object, float>> s_destroys = new List<KeyValuePair<Object, float>>();
+        static List<Object> s_destroys = new List<Object>();
         static List<string> s_levelNames = new List<string>();
         static List<Action> s_levelBuilders = new List<Action>();
         static int s_pendingLevel = -1;
@@ -342,24 +342,19 @@ namespace UnityEngine
 
         // Destroy
 
-        internal static void DestroyLater(Object obj, float delay)
+        internal static void DestroyLater(Object obj)
         {
             if (obj == null) return;
-            if (delay <= 0f) obj.m_doomed = true;
-            s_destroys.Add(new KeyValuePair<Object, float>(obj, Time.s_time + delay));
+            obj.m_doomed = true;
+            s_destroys.Add(obj);
         }
 
         static void ProcessDestroys()
         {
-            for (int i = 0; i < s_destroys.Count;)
+            while (s_destroys.Count > 0)
             {
-                if (s_destroys[i].Value > Time.s_time)
-                {
-                    i++;
-                    continue;
-                }
-                Object obj = s_destroys[i].Key;
-                s_destroys.RemoveAt(i);
+                Object obj = s_destroys[0];
+                s_destroys.RemoveAt(0);
                 DestroyNow(obj);
             }
         }

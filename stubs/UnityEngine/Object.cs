@@ -35,9 +35,9 @@ namespace UnityEngine
 
         public static implicit operator bool(Object o) { return !IsNull(o); }
 
-        public static void Destroy(Object obj) { Engine.DestroyLater(obj, 0f); }
+        public static void Destroy(Object obj) { Engine.DestroyLater(obj); }
 
-        public static void DestroyObject(Object obj) { Engine.DestroyLater(obj, 0f); }
+        public static void DestroyObject(Object obj) { Engine.DestroyLater(obj); }
 
         public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 
