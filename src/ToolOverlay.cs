@@ -100,13 +100,13 @@ public class ToolOverlay : BaseOverlay {
             return;
         
         DecideNextState();
-        m_currentState = m_nextState;
+        m_currentState = GameObject.Find("Tutorial") != null ? m_nextState : S.Menu;
         if(m_currentState == S.Menu || PopupManager.IsShowing())
             return;
         
         foreach(KeyValuePair<KeyCode, PowerupManager.PowerupType> key in m_arrKeyMap) {
             GamePowerup powerup = PowerupManager.GetInstance().GetPowerups()[(int)key.Value];
-            if(Input.GetKeyDown(key.Key) && powerup.IsPressable())
+            if(Input.GetKeyDown(key.Key) && powerup.IsPressable() && !IsDisabled(powerup))
                 powerup.Callback(!m_bTutorialMode);
         }
     }
@@ -140,8 +140,15 @@ public class ToolOverlay : BaseOverlay {
         for(int i = 0; i < m_arrGamePowerups.Count && i < m_arrLeftButtons.Length; i++) {
             if(m_bTutorialMode && i >= m_nButtonsShown)
                 break;
-            m_arrGamePowerups[i].DrawButton(m_arrLeftButtons[i].Value, !m_bTutorialMode, 1f);
+            if(!IsDisabled(m_arrGamePowerups[i]))
+                m_arrGamePowerups[i].DrawButton(m_arrLeftButtons[i].Value, !m_bTutorialMode, 1f);
         }
+    }
+    
+    // A challenge's disabled powerups are kept out of play (MainLogic.InitChallenge), so they are not offered either
+    private bool IsDisabled(GamePowerup powerup) {
+        PowerupManager.PowerupType type = (PowerupManager.PowerupType)System.Array.IndexOf(PowerupManager.GetInstance().GetPowerups(), powerup);
+        return MainLogic.ChallengeData != null && System.Array.IndexOf(MainLogic.ChallengeData.DisabledPowerups, type) >= 0;
     }
     
     private void DrawSocialButtons() {

@@ -14,6 +14,7 @@ public class EndlessTests
         Play.Tap("Just play");
         Play.ToLevel("InfiniteLevel");
         Play.Tap("OK");
+        Assert.NotNull(Play.Control("500"));   // the extra life can be bought
         return Object.FindObjectOfType<MainLogic>();
     }
 
@@ -85,6 +86,12 @@ public class EndlessTests
         Assert.Equal(50, UserManager.GetCoins());
         Swipe(game, true);
         Assert.Equal(2, game.GetScore());
+
+        Swipe(game, true, convict: true);
+        Play.Until(() => Play.Control("750") != null);
+        Engine.QueueKey(KeyCode.Escape);   // the phone's back takes the choice that spends nothing
+        Play.ToLevel("EndGameScreen");
+        Assert.Equal(50, UserManager.GetCoins());
     }
 
     [Fact]
@@ -131,6 +138,15 @@ public class EndlessTests
         Play.Frames(200);
         Assert.False(PopupManager.IsShowing());   // the extra life went instead of the game
         Assert.Equal(3, game.GetScore());
+        Swipe(game, true);   // the circle that took its place is still the player's
+        Assert.Equal(4, game.GetScore());
+
+        powerups.InitPowerup(PowerupManager.PowerupType.Monochrome);
+        Play.Frames(80);
+        Play.Until(() => !powerups.GetPowerups()[(int)PowerupManager.PowerupType.Monochrome].IsVisible());
+        Play.Frames(60);
+        Swipe(game, true);   // so is the circle after Blind
+        Assert.False(PopupManager.IsShowing());
     }
 
     [Fact]
@@ -143,6 +159,10 @@ public class EndlessTests
         Play.ToLevel("InfiniteLevel");
         PopupTap("OK");
         GamePowerup[] powerups = PowerupManager.GetInstance().GetPowerups();
+        Assert.Null(Play.Control("100"));   // Slow and Fast are disabled in this challenge
+        Engine.QueueKey(KeyCode.Alpha1);
+        Play.Frames(3);
+        Assert.Equal(600, UserManager.GetCoins());
 
         Play.Tap("500");   // the extra life's button in the bottom row
         Assert.Equal(100, UserManager.GetCoins());

@@ -81,6 +81,21 @@ public class MultiplayerTests
     }
 
     [Fact]
+    public void AMatchLeftFromThePauseReturnsToTheMenusWithoutTheGamesButtons()
+    {
+        Play.Start(Alice);
+        StartMatch("Practice");
+        Assert.NotNull(Play.Control("500"));   // the extra life's button
+        Engine.QueueTap(48, 44);
+        Play.Until(() => Play.Control("Main menu") != null);
+        Play.Frames(60);
+        Play.Tap("Main menu");
+        Play.ToLevel("OnlineScreen");
+        Play.Frames(60);
+        Assert.Null(Play.Control("500"));
+    }
+
+    [Fact]
     public void DecideMakesExactlyOneLeader()
     {
         Assert.True(MultiplayerLogic.IsLeader(5, "a", 3, "b"));

@@ -167,6 +167,7 @@ public class StoreTests
         Assert.False(Pulses());
         OverlayManager.GetInstance().GetOverlay("PurchaseOverlay").GetComponent<PurchaseOverlay>().NotEnough();
         Assert.True(Pulses());
+        Play.Until(() => Play.Control("Not enough coins") != null);   // the top bar's title says why
         Play.Frames(150);
         Assert.False(Pulses());
         UserManager.AddCoins(100);

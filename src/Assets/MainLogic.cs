@@ -153,7 +153,7 @@ public class MainLogic : BaseScreen
             IntroTutorial.TextIntro.enabled = false;
         }
 
-        OverlayManager.GetInstance().SetVisible(m_bChallengeMode && ChallengeData.AllowPurchases, "ToolOverlay");
+        OverlayManager.GetInstance().SetVisible(!m_bChallengeMode || ChallengeData.AllowPurchases, "ToolOverlay");
 
         if (DefaultState == GameState.MultiPlayer)
         {
@@ -440,7 +440,7 @@ public class MainLogic : BaseScreen
             circle.transform.localScale = MainCircle.transform.localScale * (1f - (nIndex + 1) * 0.1f);
             circle.transform.position = MainCircle.transform.position + ConstantManager.MAIN_LIFE_OFFSET * (nIndex += 1);
             circle.SendMessage("SetHalfHalo", true);
-            circle.SendMessage("SetColor", MainCircle.GetComponent<CircleLogic>().ColorIndex);
+            circle.SendMessage("SetColor", UserManager.Avatar);
         }
     }
 
@@ -1152,7 +1152,7 @@ public class MainLogic : BaseScreen
             case PowerupManager.PowerupType.Monochrome:
                 m_bMonochrome = false;
                 CircleLogic.ColorBlind = false;
-                SetRandomColor(MainCircle.GetComponent<CircleLogic>().ColorIndex);
+                MainCircle.GetComponent<CircleLogic>().SetColor(UserManager.Avatar);
                 break;
             case PowerupManager.PowerupType.Wildcard:
                 m_bWildcard = false;

@@ -584,8 +584,7 @@ public class PopupManager : MonoBehaviour
 	}
 	public static void ExecuteDefault()
 	{
-		// a popup with one button accepts it
-		instance.Execute( instance.m_arrButtonStrings != null && instance.m_arrButtonStrings.Length == 1 ? 0 : m_sDefaultIndex );
+		instance.Execute( m_sDefaultIndex );
 	}
 	private void Execute(int index)
 	{
@@ -713,7 +712,7 @@ public class PopupManager : MonoBehaviour
     {
         Show(title, message, buttons, callbacks, defaultIndex, PopupType.DEFAULT);
     }
-    public static void Show(string title, object[] message, string[] buttons, PopupCallback[] callbacks, int defaultIndex = 1, PopupType type = PopupType.DEFAULT)
+    public static void Show(string title, object[] message, string[] buttons, PopupCallback[] callbacks, int defaultIndex = 0, PopupType type = PopupType.DEFAULT)
 	{
         if (SoundManager.GetInstance() != null)
         {

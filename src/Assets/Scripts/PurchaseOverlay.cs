@@ -119,6 +119,7 @@ public class PurchaseOverlay : BaseOverlay
 		
 		if(m_nNotTimer >= 0) m_nNotTimer--;
 		if(m_nHighlightTimer >= 0) m_nHighlightTimer--;
+		CheckTitle();
 	}
 	
 	private void OnGUI()
