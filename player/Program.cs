@@ -37,6 +37,7 @@ public static class Player
             RunScript(input);
         if (!Engine.QuitRequested)
             Application.Quit();
+        Engine.Reset();   // as Unity quits: the scene's objects are destroyed, and save what they keep
         return 0;
     }
 

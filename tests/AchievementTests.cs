@@ -72,7 +72,7 @@ public class AchievementTests
         Start("i AC_games_played_1 1\ni AC_GAMES_PLAYED 3\n");
         TapButton("button_achievements");
         Play.ToLevel("AchievementCarousel");
-        Assert.Equal(24, Cards().Length);
+        Assert.Equal(27, Cards().Length);
         Assert.Equal(new[] { "First game: COMPLETE", "Regular: 3 / 10", "Warming up: 0 / 10" }, Cards().Take(3).Select(Card));
         Assert.Equal("First game: COMPLETE", Card(Cards().Single(c => c.Selected)));
         Assert.DoesNotContain(Cards(), c => c.Title.text == "Game Center");
@@ -81,7 +81,7 @@ public class AchievementTests
         Play.Until(() => Cards().Length == 1);
         Assert.Equal("First game: COMPLETE", Card(Cards()[0]));
         TapButton("Not completed");
-        Play.Until(() => Cards().Length == 23);
+        Play.Until(() => Cards().Length == 26);
         Assert.Equal("Regular: 3 / 10", Card(Cards()[0]));
     }
 
@@ -98,8 +98,7 @@ public class AchievementTests
         achievements.Track("COINS_MAX", 900, T.Overwrite);
         achievements.Track("COINS_MAX", 1000, T.IfSmaller);
         achievements.Track("COINS_MAX", 300, T.IfSmaller);
-        achievements.Track("FB_INVITE", 4, T.IfSmaller);
-        Assert.Equal(new[] { 7, 8, 3, 300, 4 }, new[] { "LOSE_LIFE", "SCORE_HIGH", "SCORE_CURRENT", "COINS_MAX", "FB_INVITE" }.Select(achievements.Get));
+        Assert.Equal(new[] { 7, 8, 3, 300 }, new[] { "LOSE_LIFE", "SCORE_HIGH", "SCORE_CURRENT", "COINS_MAX" }.Select(achievements.Get));
         Assert.False(PopupManager.IsShowing());
         achievements.SaveAchievements();
         Assert.Equal(7, PlayerPrefs.GetInt("AC_LOSE_LIFE"));

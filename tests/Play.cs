@@ -35,12 +35,19 @@ static class Play
 
     public static string Start(string prefs = null)
     {
+        string dir = Folder(prefs);
+        Player.Setup(dir);
+        return dir;
+    }
+
+    // A fresh data folder for a game not started yet.
+    public static string Folder(string prefs = null)
+    {
         ResetStatics();
         string dir = Path.Combine(Path.GetTempPath(), "swipey-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         if (prefs != null)
             File.WriteAllText(Path.Combine(dir, "PlayerPrefs.txt"), prefs);
-        Player.Setup(dir);
         return dir;
     }
 

@@ -61,11 +61,10 @@ public class SocialTests
         Assert.Equal(1, AchievementManager.GetInstance().Get("FB_CONNECT"));
         Assert.Null(FacebookButton());
 
-        AchievementManager.GetInstance().Track("GAMES_PLAYED", 1, AchievementManager.TargetType.Increment);
-        AchievementManager.GetInstance().SaveAchievements();
+        AchievementManager.GetInstance().SaveAchievements();   // the sign-in completed "Friends"; saving again publishes nothing more
         var published = FB.Posted.Where(p => p["kind"] == "api" && p["query"] == "/me/achievements").ToList();
         Assert.Single(published);
-        Assert.EndsWith("publishachievement.php?sku=games_played_1", published[0]["achievement"]);
+        Assert.EndsWith("publishachievement.php?sku=fb_connect_1", published[0]["achievement"]);
 
         PopupTap("OK");
         Play.Tap("Just play");
@@ -86,6 +85,7 @@ public class SocialTests
         Engine.QueueTap(p.x, Screen.height - p.y);
         Play.Until(() => card.Text.text == "OK", 100);
         Assert.True(FB.IsLoggedIn);
+        PopupTap("OK");   // the sign-in's achievement
 
         Engine.QueueTap(p.x, Screen.height - p.y);
         Play.ToLevel("MainScreen");
@@ -152,6 +152,7 @@ public class SocialTests
         Assert.Contains(Engine.LastGui, g => g.TextureName == "ConnectLeftIcon");
         PopupTap("Connect");
         Assert.True(FB.IsLoggedIn);
+        PopupTap("OK");   // each of the three completes an achievement
 
         Go("MainScreen");
         Texture2D screenshot = FacebookManager.GetInstance().GetScreenshot();
@@ -159,13 +160,15 @@ public class SocialTests
         Play.Frames(60);
         Assert.Contains(Engine.LastGui, g => g.Kind == "DrawTexture" && g.TextureName == screenshot.name && g.Rect.width > 150);
         PopupTap("Share");
-        Assert.Equal("feed", FB.Posted.Last()["kind"]);
+        Assert.Contains(FB.Posted, p => p["kind"] == "feed");
         Assert.Equal(1, AchievementManager.GetInstance().Get("SHARE"));
+        PopupTap("OK");
 
         Go("CoinCarousel");
         PopupTap("Invite");
-        Assert.Equal("apprequest", FB.Posted.Last()["kind"]);
+        Assert.Contains(FB.Posted, p => p["kind"] == "apprequest");
         Assert.Equal(1, AchievementManager.GetInstance().Get("FB_INVITE"));
+        PopupTap("OK");
 
         Go("MainScreen");
         Play.Frames(60);

@@ -42,6 +42,14 @@ public class StoreTests
         Play.Frames(5);
     }
 
+    static void PopupTap(string text)
+    {
+        Play.Until(() => Play.Control(text) != null);
+        Play.Frames(60);
+        Play.Tap(text);
+        Play.Until(() => !PopupManager.IsShowing());
+    }
+
     static GuiRecord CoinLabel()
     {
         return Engine.LastGui.Last(r => r.Kind == "Label" && r.Text == UserManager.GetCoins().ToString());
@@ -115,8 +123,12 @@ public class StoreTests
         Start();
         OpenStore();
         Pick("Connect");
-        Play.Until(() => UserManager.GetCoins() == 10500);
+        Play.Until(() => UserManager.GetCoins() == 11000);   // the offer's 500 and the sign-in achievement's
         Assert.True(FB.IsLoggedIn);
+        PopupTap("OK");
+        Pick("Connect");   // the gift is for the first sign-in
+        Play.Frames(5);
+        Assert.Equal(11000, UserManager.GetCoins());
 
         Engine.QueueTap(48, 44);
         Play.ToLevel("MainScreen");
@@ -124,6 +136,7 @@ public class StoreTests
         Assert.DoesNotContain("Connect", Cards().Select(c => c.Title.text));
         Pick("Invite friends");
         Play.Until(() => AchievementManager.GetInstance().Get("FB_INVITE") == 1);
+        PopupTap("OK");
 
         Pick("Endless");
         Play.ToLevel("InfiniteLevel");

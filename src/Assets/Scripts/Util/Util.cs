@@ -97,11 +97,8 @@ public static class Util {
 	}
 
 	// 32 hex digits from the seedable engine random, so that runs repeat
+	// An id of its own for each install
 	public static string GenerateUniqueId() {
-		string id = string.Empty;
-		for(int i = 0; i < 32; i++) {
-			id += UnityEngine.Random.Range(0, 16).ToString("x");
-		}
-		return id;
+		return System.Guid.NewGuid().ToString("N");
 	}
 }

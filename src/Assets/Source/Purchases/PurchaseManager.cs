@@ -112,7 +112,8 @@ public class PurchaseManager : MonoBehaviour
         switch (offer.PurchaseType)
         {
             case PurchaseType.FACEBOOK_CONNECT:
-                FacebookManager.GetInstance().CallFBLogin(delegate { CompletePurchaseOffer(offer.Sku); });
+                bool connected = AchievementManager.GetInstance().Get("FB_CONNECT") > 0;   // the gift is for the first sign-in only
+                FacebookManager.GetInstance().CallFBLogin(delegate { if (!connected) CompletePurchaseOffer(offer.Sku); });
                 break;
             case PurchaseType.FACEBOOK_INVITE:
                 FacebookManager.GetInstance().InviteFriends();
