@@ -454,6 +454,7 @@ public static class Levels
             item.LockIcon = SpriteObj("LockIcon", go);
             item.LockRibbon1 = SpriteObj("LockRibbon1", go);
             item.LockRibbon2 = SpriteObj("LockRibbon2", go);
+            item.LockRibbon1.transform.parent = item.LockRibbon2.transform.parent = item.LockIcon.transform;   // hidden with the lock
             item.StopWatch = SpriteObj("StopWatch", go);
             item.SecondsNumber.transform.parent = item.StopWatch.transform;   // the seconds show only on timed challenges
             item.Circle = SpriteObj("Circle", go);

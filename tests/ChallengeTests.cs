@@ -78,6 +78,7 @@ public class ChallengeTests
         Engine.QueueSwipe(100, 400, 400, 400);
         Play.Frames(60);
         Assert.Equal("Replay", Card().Text.text);
+        Assert.False(Card().LockRibbon1.activeInHierarchy);   // the ribbons go with the lock
     }
 
     [Fact]

@@ -16,6 +16,8 @@ public class MultiplayerTests
         Play.ToLevel("OnlineScreen");
         Play.Tap(button);
         Play.Until(() => Application.loadedLevelName == "Multiplayer");
+        Play.Until(() => GameObject.Find("Counter") != null && Text("Counter") != "", 2000);
+        Assert.Equal("5", Text("Counter"));   // the countdown's first second
         Play.Until(() => UnityEngine.Object.FindObjectOfType<MainLogic>().GetState() == MainLogic.GameState.MultiPlayer, 2000);
         return UnityEngine.Object.FindObjectOfType<MainLogic>();
     }

@@ -37,7 +37,6 @@ public class MultiplayerLogic : MonoBehaviour
     private int m_nColorIndex;
 
     private const int PING_INTERVAL = 60;
-    private const int COUNTDOWN_SECONDS = 3;
 
     void Start()
     {
@@ -119,7 +118,7 @@ public class MultiplayerLogic : MonoBehaviour
             Spinner.SetEnabled(false);
             Spinner.Title.enabled = false;
             MultiplayerUi.SetActive(true);
-            m_ui.Init(GetPlayerName(), s_strOpponentName, COUNTDOWN_SECONDS);
+            m_ui.Init(GetPlayerName(), s_strOpponentName);
         }
     }
 

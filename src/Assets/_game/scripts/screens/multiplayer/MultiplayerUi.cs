@@ -34,8 +34,8 @@ public class MultiplayerUi : MonoBehaviour {
 	private static Vector3 s_targetOutPosition = new Vector3(0,7.5f,0);
 	private static int POWERUP_ANIMATION = 100;
 
-	// Names and scores of both sides (own on the right, beside the own circle), then a countdown of some seconds.
-	public void Init(string playerName, string opponentName, int seconds) {
+	// Names and scores of both sides (own on the right, beside the own circle), then the countdown.
+	public void Init(string playerName, string opponentName) {
 		transform.position = s_initialPosition;
 		PlayerName.text = playerName;
 		OpponentName.text = opponentName;
@@ -46,7 +46,6 @@ public class MultiplayerUi : MonoBehaviour {
 		SetScores(0, 0);
 		Target.text = "Target: " + ConstantManager.MP_TARGET;
 		Target.transform.position = s_targetPosition;
-		m_nCounterText = seconds;
 		m_nCounter = 60;
 		Counter.text = m_nCounterText.ToString();
 		MessageBackground.SetActive(true);
