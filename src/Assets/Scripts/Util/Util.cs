@@ -96,7 +96,6 @@ public static class Util {
 		return string.Format("{0}:{1:00}:{2:00}", seconds / 3600, seconds / 60 % 60, seconds % 60);
 	}
 
-	// 32 hex digits from the seedable engine random, so that runs repeat
 	// An id of its own for each install
 	public static string GenerateUniqueId() {
 		return System.Guid.NewGuid().ToString("N");
