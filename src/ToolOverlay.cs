@@ -26,6 +26,7 @@ public class ToolOverlay : BaseOverlay {
     
     private Dictionary<KeyCode, PowerupManager.PowerupType> m_arrKeyMap;
     private bool m_bConnected = true;
+    private bool m_bPlaying;
     
     public ToolOverlay() {
         m_currentState = S.None;
@@ -100,8 +101,11 @@ public class ToolOverlay : BaseOverlay {
             return;
         
         DecideNextState();
-        m_currentState = GameObject.Find("Tutorial") != null ? m_nextState : S.Menu;
-        if(m_currentState == S.Menu || PopupManager.IsShowing())
+        m_currentState = m_nextState;
+        // The bar buys only while the game is in play: not under a popup, before a match starts or while the level leaves
+        MainLogic main = GameObject.FindObjectOfType<MainLogic>();
+        m_bPlaying = main != null && main.IsInputEnabled() && !PopupManager.IsShowing();
+        if(!m_bPlaying)
             return;
         
         foreach(KeyValuePair<KeyCode, PowerupManager.PowerupType> key in m_arrKeyMap) {
@@ -137,12 +141,14 @@ public class ToolOverlay : BaseOverlay {
     }
     
     private void DrawPowerupButtons() {
+        GUI.enabled = m_bPlaying;
         for(int i = 0; i < m_arrGamePowerups.Count && i < m_arrLeftButtons.Length; i++) {
             if(m_bTutorialMode && i >= m_nButtonsShown)
                 break;
             if(!IsDisabled(m_arrGamePowerups[i]))
                 m_arrGamePowerups[i].DrawButton(m_arrLeftButtons[i].Value, !m_bTutorialMode, 1f);
         }
+        GUI.enabled = true;
     }
     
     // A challenge's disabled powerups are kept out of play (MainLogic.InitChallenge), so they are not offered either

@@ -81,7 +81,11 @@ public class EndlessTests
         MainLogic game = StartEndless(800);
         Swipe(game, true);
         Swipe(game, true, convict: true);
-        PopupTap("750");
+        Play.Until(() => Play.Control("750") != null);
+        Play.Frames(60);
+        Play.Tap("500");   // the buy bar under the popup buys nothing
+        Assert.Equal(800, UserManager.GetCoins());
+        Play.Tap("750");
         Play.Until(() => !PopupManager.IsShowing());
         Assert.Equal(50, UserManager.GetCoins());
         Swipe(game, true);
@@ -92,6 +96,20 @@ public class EndlessTests
         Engine.QueueKey(KeyCode.Escape);   // the phone's back takes the choice that spends nothing
         Play.ToLevel("EndGameScreen");
         Assert.Equal(50, UserManager.GetCoins());
+    }
+
+    [Fact]
+    public void QuittingOnTheEndScreenKeepsTheCoinsItCounts()
+    {
+        Server.Start();
+        MainLogic game = StartEndless(100);
+        Swipe(game, true);
+        Swipe(game, true, convict: true);
+        PopupTap("No");
+        Play.ToLevel("EndGameScreen");
+        Application.Quit();
+        Engine.Reset();   // as Unity quits
+        Assert.Equal(PlayerPrefs.GetInt("COINS"), PlayerPrefs.GetInt("AC_COINS_MAX"));
     }
 
     [Fact]
@@ -138,6 +156,7 @@ public class EndlessTests
         Play.Frames(200);
         Assert.False(PopupManager.IsShowing());   // the extra life went instead of the game
         Assert.Equal(3, game.GetScore());
+        Assert.Equal("You", game.MainCircle.GetComponent<CircleLogic>().Description.text);
         Swipe(game, true);   // the circle that took its place is still the player's
         Assert.Equal(4, game.GetScore());
 
@@ -158,6 +177,7 @@ public class EndlessTests
         ((Challenge)ChallengeManager.GetInstance().GetChallenges()[1]).Play();   // its rules allow purchases
         Play.ToLevel("InfiniteLevel");
         PopupTap("OK");
+        Play.Until(() => !PopupManager.IsShowing());
         GamePowerup[] powerups = PowerupManager.GetInstance().GetPowerups();
         Assert.Null(Play.Control("100"));   // Slow and Fast are disabled in this challenge
         Engine.QueueKey(KeyCode.Alpha1);

@@ -86,8 +86,14 @@ public class MultiplayerTests
     public void AMatchLeftFromThePauseReturnsToTheMenusWithoutTheGamesButtons()
     {
         Play.Start(Alice);
-        StartMatch("Practice");
-        Assert.NotNull(Play.Control("500"));   // the extra life's button
+        Play.ToLevel("MainScreen");
+        Play.Tap("Online");
+        Play.ToLevel("OnlineScreen");
+        Play.Tap("Practice");
+        Play.Until(() => GameObject.Find("Counter") != null && Text("Counter") != "", 2000);
+        int coins = UserManager.GetCoins();
+        Play.Tap("500");   // the extra life's button buys nothing before the match starts
+        Assert.Equal(coins, UserManager.GetCoins());
         Engine.QueueTap(48, 44);
         Play.Until(() => Play.Control("Main menu") != null);
         Play.Frames(60);
@@ -95,6 +101,11 @@ public class MultiplayerTests
         Play.ToLevel("OnlineScreen");
         Play.Frames(60);
         Assert.Null(Play.Control("500"));
+        Engine.QueueTap(360, 60);   // the top bar's coins open the store, and its Back comes back here
+        Play.ToLevel("CoinCarousel");
+        Play.Frames(150);
+        Engine.QueueTap(48, 44);
+        Play.ToLevel("OnlineScreen");
     }
 
     [Fact]

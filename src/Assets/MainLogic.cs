@@ -781,6 +781,7 @@ public class MainLogic : BaseScreen
                 MainCircle = m_arrLives[0];
                 m_arrLives.Remove(MainCircle);
                 var logic = MainCircle.GetComponent<CircleLogic>();
+                logic.SetDescription(FB.IsLoggedIn ? FacebookManager.GetInstance().UserName.Split(' ', '\n')[0] : "You");
                 if(m_arrLives.Count == 0)
                 {
                     logic.SetHalfHalo(false);
@@ -1000,6 +1001,11 @@ public class MainLogic : BaseScreen
     public void SetInput(bool enabled)
     {
         m_bInputEnabled = enabled;
+    }
+
+    public bool IsInputEnabled()
+    {
+        return m_bInputEnabled;
     }
 
     private void HandleInput()

@@ -35,9 +35,10 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            // As when Unity quits: the scene's objects get OnDisable and OnDestroy.
-            foreach (GameObject go in s_objects.ToArray())
-                if (!go.m_asset && go.transform.parent == null) DestroyNow(go);
+            // As when Unity quits: the scene's objects get OnDisable and OnDestroy, the level's own before the kept ones.
+            foreach (bool kept in new[] { false, true })
+                foreach (GameObject go in s_objects.ToArray())
+                    if (!go.m_asset && go.m_keep == kept && go.transform.parent == null) DestroyNow(go);
             foreach (GameObject go in s_objects)
             {
                 go.m_destroyed = true;

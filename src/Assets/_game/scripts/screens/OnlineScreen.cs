@@ -11,6 +11,7 @@ public class OnlineScreen : BaseMenu {
 	
 	public override void Start()
 	{
+		UserManager.NewGame = false;
 		int i = 0;
 		AddButton (i++, BaseButton.ButtonMode.NormalButton, "TXT_MENU_PLAYFRIEND", "buttons/button_play_friend", delegate { GoToMultiplayer (MultiplayerManager.MultiplayerMode.PlayFriend); }, false);
 		AddButton (i++, BaseButton.ButtonMode.NormalButton, "TXT_MENU_QUICKMATCH", "buttons/button_quick_match", delegate { GoToMultiplayer (MultiplayerManager.MultiplayerMode.QuickMatch); }, false);
