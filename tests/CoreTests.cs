@@ -43,5 +43,10 @@ public class CoreTests
         Texture2D small = ImageProcessor.ResizeTexture(tex, ImageProcessor.ImageFilterMode.Nearest, 4, 2);
         Assert.Equal(4, small.width);
         Assert.Equal(2, small.height);
+        // a wide picture keeps its circle in the middle; upscaling reaches the last pixel
+        Color[] wide = ImageProcessor.Posterize(new Texture2D(8, 2)).GetPixels();
+        Assert.Equal(new[] { 0f, 1f }, new[] { wide[0].a, wide[4].a });
+        foreach (var mode in new[] { ImageProcessor.ImageFilterMode.Nearest, ImageProcessor.ImageFilterMode.Biliner })
+            Assert.Equal(tex.GetPixels()[63], ImageProcessor.ResizeTexture(tex, mode, 32, 32).GetPixels()[32 * 32 - 1]);
     }
 }

@@ -45,14 +45,14 @@ public class ImageProcessor
             a *= 1.3f;
             b *= 1.3f;
             cl *= 1.3f;
-            int xPos = i / w;
-            int yPos = i % h;
+            int xPos = i % w;
+            int yPos = i / w;
             Vector2 pos = new Vector2(xPos, yPos);
             float distance = Vector2.Distance(pos, mid);
 
             float bound = 0;
 
-            if (distance < w / 2-bound)
+            if (!circle || distance < w / 2-bound)
             {
                 al = 1;
             }
@@ -114,8 +114,8 @@ public class ImageProcessor
             if (pFilterMode == ImageFilterMode.Nearest)
             {
                 //*** Nearest neighbour
-                fcords.x = Mathf.Round(fcords.x);
-                fcords.y = Mathf.Round(fcords.y);
+                fcords.x = Mathf.Min(Mathf.Round(fcords.x), sourceSize.x - 1);
+                fcords.y = Mathf.Min(Mathf.Round(fcords.y), sourceSize.y - 1);
 
                 //*** Get position of the closest pixel on our Source Canvas
 
@@ -135,9 +135,9 @@ public class ImageProcessor
 
                 //*** Get Pixelposition
                 int x1 = (int)Mathf.Floor(fcords.y) * (int)(sourceSize.x) + (int)Mathf.Floor(fcords.x);
-                int x2 = (int)Mathf.Floor(fcords.y) * (int)(sourceSize.x) + (int)Mathf.Ceil(fcords.x);
-                int x3 = (int)Mathf.Ceil(fcords.y) * (int)(sourceSize.x) + (int)Mathf.Floor(fcords.x);
-                int x4 = (int)Mathf.Ceil(fcords.y) * (int)(sourceSize.x) + (int)Mathf.Ceil(fcords.x);
+                int x2 = (int)Mathf.Floor(fcords.y) * (int)(sourceSize.x) + (int)Mathf.Min(Mathf.Ceil(fcords.x), sourceSize.x - 1);
+                int x3 = (int)Mathf.Min(Mathf.Ceil(fcords.y), sourceSize.y - 1) * (int)(sourceSize.x) + (int)Mathf.Floor(fcords.x);
+                int x4 = (int)Mathf.Min(Mathf.Ceil(fcords.y), sourceSize.y - 1) * (int)(sourceSize.x) + (int)Mathf.Min(Mathf.Ceil(fcords.x), sourceSize.x - 1);
 
                 //*** Interpolate colors
                 resultColors[i] = Color.Lerp(Color.Lerp(ourColors[x1], ourColors[x2], ratioX), Color.Lerp(ourColors[x3], ourColors[x4], ratioX), ratioY);
