@@ -1,3 +1,6 @@
+using System;
+using System.Globalization;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -18,6 +21,32 @@ public class OnlineTests
         Assert.True(ConnectionManager.HasConnection());
         Assert.True(AchievementManager.GetInstance().IsLoaded());
         Assert.Contains("getcoins.php?userid=gifted", Server.Get("/admin/log"));
+    }
+
+    [Fact]
+    public void ALocalConfigEndsItsPartOfTheIntroAndReadsDecimalsWhateverTheLocale()
+    {
+        Server.Start();
+        string file = Path.Combine(AppContext.BaseDirectory, "Resources", "config_local.xml");
+        File.WriteAllText(file, "<scroller VER=\"1\"><scenario NAME=\"default\"><var NAME=\"GAME_MAX_SPEED\" VALUE=\"2.5\"/></scenario></scroller>");
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        comma.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo.CurrentCulture = comma;
+        try
+        {
+            Play.Start();
+            Wyvern.GetInstance().UseServerPath = false;
+            Wyvern.GetInstance().LocalPath = "config_local";
+            Play.ToLevel("GenderScreen");
+            Assert.Equal(2.5f, ConstantManager.GAME_MAX_SPEED);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+            File.Delete(file);
+        }
     }
 
     [Fact]

@@ -98,6 +98,10 @@ public class Wyvern : MonoBehaviour
             TextAsset configAsset = (TextAsset)Resources.Load(this.LocalPath, typeof(TextAsset));
             this.m_xmlDoc.LoadXml(configAsset.text);
             this.ParseXml();
+            if (this.m_cbInit != null)
+            {
+                this.m_cbInit();
+            }
             return;
         }
         if (Application.internetReachability != NetworkReachability.NotReachable)
@@ -128,7 +132,7 @@ public class Wyvern : MonoBehaviour
 
     private void ParseXml()
     {
-        XmlNode xmlNode = this.m_xmlDoc.ChildNodes[0];
+        XmlNode xmlNode = this.m_xmlDoc.DocumentElement;
         if (xmlNode.Name != this.RootElementName)
         {
             Debug.LogError("XMLERROR: Wrong format! Expected " + this.RootElementName + ", received " + xmlNode.Name);
@@ -261,7 +265,7 @@ public class Wyvern : MonoBehaviour
             return null;
         }
         float value;
-        if (!float.TryParse(this.m_arrValues[name], out value))
+        if (!float.TryParse(this.m_arrValues[name], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out value))
         {
             return null;
         }
