@@ -65,6 +65,7 @@ public class DebugManager : MonoBehaviour {
 		Debug.LogError("DebugManager::Awake() - Started and printing on " + (OutputToConsole ? " Console " : string.Empty) + (OutputToScreen ? " Screen " : string.Empty));
 		if (instance != null) {
 			DestroyImmediate(gameObject);
+			return;
 		} else {
 			instance = this;
 			DontDestroyOnLoad(this);
@@ -98,7 +99,7 @@ public class DebugManager : MonoBehaviour {
 
 		System.DateTime oldTime = System.DateTime.Now;
 		DebugCode();
-		Debug.Log("DebugManager::DebugCode() - Ended in " + (System.DateTime.Now - oldTime).Milliseconds + " ms");
+		Debug.Log("DebugManager::DebugCode() - Ended in " + (System.DateTime.Now - oldTime).TotalMilliseconds + " ms");
 		m_debugStyle = ScreenManager.GetInstance().GetDefaultSkin().FindStyle("DebugStyle");
 		m_debugBackgroundStyle = ScreenManager.GetInstance().GetDefaultSkin().FindStyle("DebugBackgroundStyle");
 	}
@@ -277,6 +278,7 @@ public class DebugManager : MonoBehaviour {
 	}
 
 	public void WriteTotalTime() {
+		OnLevelWasLoaded(0);	// adds the seconds since the last level load
 		PlayerPrefs.SetInt("TOTAL_TIME", TotalTimeInSeconds);
 	}
 

@@ -76,9 +76,10 @@ public class SoakTests
         }
         int total = DebugManager.TotalTimeInSeconds;
         Assert.InRange(total, start + 1, start + 2);
+        Thread.Sleep(1000);   // a second more on this screen counts when the game quits
         Application.Quit();
         Play.Restart(dir);
-        Assert.Equal(total, DebugManager.TotalTimeInSeconds);
+        Assert.InRange(DebugManager.TotalTimeInSeconds, total + 1, total + 2);
     }
 
     static string WithDebugFile(string xml, Func<string> start)
