@@ -73,6 +73,7 @@ public class SkinManager : MonoBehaviour {
 				
 			}
 		}		
+		zip.Close();
 	}
 
 	public void ParseXml(ZipFile file, ZipEntry entry) {
@@ -81,6 +82,7 @@ public class SkinManager : MonoBehaviour {
  		XmlDocument doc = new XmlDocument();
 		doc.XmlResolver = null;
       	doc.Load(stream);
+		stream.Close();
 
       	s_currentSkin.Init(doc);
 	}
@@ -89,6 +91,7 @@ public class SkinManager : MonoBehaviour {
 		System.IO.Stream stream = file.GetInputStream(entry);		
 		byte[] imgData = new byte[entry.Size];
 		stream.Read(imgData, 0, imgData.Length);
+		stream.Close();
 
 		Texture2D tex = new Texture2D(4, 4, TextureFormat.ARGB32, false, true);		
         tex.LoadImage(imgData);

@@ -99,6 +99,9 @@ public class SoundManager : MonoBehaviour {
 			return;
 		}
 		
+		if(string.IsNullOrEmpty(music) || !m_arrClips.ContainsKey(music))
+			return;
+		
 		m_musicSource.clip = m_arrClips[music];
 		m_musicSource.loop = true;
 		m_musicSource.Play();
