@@ -126,13 +126,13 @@ public class ScoreOverlay : BaseOverlay {
         //animate in, though we override the alpha for the background
         if(ScoreBackground.color.a < 1 && !m_bAnimatingOut) {
             ReversedText.color = ScoreBackground.color = new Color(ScoreBackground.color.r, ScoreBackground.color.g, ScoreBackground.color.b, ScoreBackground.color.a + 0.02f);
-            TimeText.color = TimeLeftText.color = ScoreText.color = m_stopwatchRenderer.color = TimeLeftText.color = new Color(TimeLeftText.color.r, TimeLeftText.color.g, TimeLeftText.color.b, TimeLeftText.color.a + 0.02f);
+            TimeText.color = TimeLeftText.color = ScoreText.color = m_stopwatchRenderer.color = TimeLeftText.color = new Color(ScoreText.color.r, ScoreText.color.g, ScoreText.color.b, ScoreText.color.a + 0.02f);
         }
         
         //animate out
         if(ScoreBackground.color.a > 0 && m_bAnimatingOut) {
             ReversedText.color = ScoreBackground.color = new Color(ScoreBackground.color.r, ScoreBackground.color.g, ScoreBackground.color.b, ScoreBackground.color.a - 0.02f);
-            TimeText.color = TimeLeftText.color = ScoreText.color = m_stopwatchRenderer.color = TimeLeftText.color = new Color(TimeLeftText.color.r, TimeLeftText.color.g, TimeLeftText.color.b, TimeLeftText.color.a - 0.02f);
+            TimeText.color = TimeLeftText.color = ScoreText.color = m_stopwatchRenderer.color = TimeLeftText.color = new Color(ScoreText.color.r, ScoreText.color.g, ScoreText.color.b, ScoreText.color.a - 0.02f);
         }
         
         //flag overlays animation and color match
@@ -389,8 +389,8 @@ public class ScoreOverlay : BaseOverlay {
         
         if(totalScore != m_nUpdatedScore) {
             totalScore /= 2;
-            PlayerPrefs.SetInt("TOTAL_SCORE", totalScore);
         }
+        PlayerPrefs.SetInt("TOTAL_SCORE", totalScore);
         
         int maxScore = PlayerPrefs.GetInt("MAX_SCORE", 0);
         

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -64,6 +65,7 @@ public class EndlessTests
         Play.ToLevel("EndGameScreen");
         Play.Until(() => UserManager.GetCoins() == 103);
         Assert.Equal(3, PlayerPrefs.GetInt("MAX_SCORE"));
+        Assert.Equal(3, PlayerPrefs.GetInt("TOTAL_SCORE"));   // the first game's score starts the average
         Assert.Same(SkinManager.GetTexture("icon_win"), GameObject.Find("WinIcon").GetComponent<SpriteRenderer>().sprite.texture);
         Assert.NotEqual("", GameObject.Find("TauntText").GetComponent<TextMesh>().text);
 
@@ -72,6 +74,28 @@ public class EndlessTests
         Play.Tap("Try again");
         Play.ToLevel("InfiniteLevel");
         Assert.Equal(0, Object.FindObjectOfType<MainLogic>().GetScore());
+    }
+
+    [Fact]
+    public void CirclesComeInAnyLocaleTheScoreFadesInAndOneCircleCanBeSwipedByItsIndex()
+    {
+        Server.Stop();
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");   // a comma decimal separator; the skin's distance is "2.65"
+        try
+        {
+            MainLogic game = StartEndless(100);
+            Play.Frames(120);
+            Assert.True(Object.FindObjectsOfType(typeof(CircleLogic)).Count(c => c.name == "Circle(Clone)") > 2);
+            Swipe(game, true);   // the score shows from the first take
+            Play.Frames(60);
+            Assert.InRange(game.Score.ScoreText.color.a, 0.98f, 1.02f);   // faded in, and no further
+            Assert.True(game.SwipeCircle(NextCircle().Index, false));   // the tutorial swipes one given circle
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

@@ -527,7 +527,7 @@ public class MainLogic : BaseScreen
     private void SpawnCircles()
     {
         var newPosition = new Vector3(s_vecOriginalPosition.x, s_fSpawnDirection * s_vecOriginalPosition.y, s_vecOriginalPosition.z);
-        var spawnDistance = SkinManager.HasVar("OBJECT_DISTANCE") ? float.Parse(SkinManager.GetVar("OBJECT_DISTANCE")) : 2.65f;
+        var spawnDistance = SkinManager.HasVar("OBJECT_DISTANCE") ? float.Parse(SkinManager.GetVar("OBJECT_DISTANCE"), System.Globalization.CultureInfo.InvariantCulture) : 2.65f;
         if (m_arrCircles.Count == 0 || (Vector3.Distance(newPosition, m_arrCircles[m_arrCircles.Count - 1].transform.position) > spawnDistance))
         {                
             GameObject newCircle = null;
@@ -1384,7 +1384,7 @@ public class MainLogic : BaseScreen
                 if (circle.GetComponent<CircleLogic>().Index == number)
                 {
                     circle.GetComponent<CircleLogic>().Marked = true;
-                    StartAnimating(circle, false);
+                    return StartAnimating(circle, false);
                 }
             }
         }
