@@ -81,6 +81,7 @@ public class PowerupManager : MonoBehaviour {
 		else
 		{
 			DestroyImmediate(this);
+			return;
 		}
 		
 		m_arrPowerups = new GamePowerup[(int)PowerupType.MaxPowerups];

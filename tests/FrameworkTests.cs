@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -36,6 +37,17 @@ public class FrameworkTests
         Assert.True(done);
         Assert.Equal(new Vector3(2, 1, 0), box.transform.position);
         Assert.Equal(3f, box.transform.localScale.x);
+    }
+
+    [Fact]
+    public void ASecondPowerupManagerMakesNoPowerupsOfItsOwn()
+    {
+        Play.Start();
+        Play.Frames(2);
+        int objects = Engine.SceneObjects().Count();
+        Object.Instantiate(PowerupManager.GetInstance().gameObject);
+        Play.Frames(2);
+        Assert.Equal(objects + 1, Engine.SceneObjects().Count());
     }
 
     [Fact]
