@@ -175,7 +175,7 @@ public class MainLogic : BaseScreen
         PlayCount++;
         TrackingManager.GetInstance().Track(m_bChallengeMode ? TrackingManager.TrackingType.ChallengesPlayed : TrackingManager.TrackingType.Endless, "Started:" + (m_bChallengeMode ? ChallengeData.Id : PlayCount.ToString()));
 
-        var tutorialImage = SkinManager.GetTexture("tutorial" + (m_bChallengeMode ? ChallengeData.Index : 0)) ?? ChallengeData.Image;
+        var tutorialImage = SkinManager.GetTexture("tutorial" + (m_bChallengeMode ? ChallengeData.Index : 0)) ?? (ChallengeData != null ? ChallengeData.Image : null);
         if (m_bChallengeMode)
         {
             PopupManager.Show(ChallengeData.Title.Convert().NL(), new object[] {  tutorialImage, ChallengeData.Popup.NL() },
@@ -1261,7 +1261,10 @@ public class MainLogic : BaseScreen
             ScreenManager.GetInstance().Background.transform.localScale = new Vector3(1, 1, 1f);
         }
         Score.Flip();
-        IntroTutorial.Flip();
+        if (IntroTutorial != null)
+        {
+            IntroTutorial.Flip();
+        }
     }
 
     public void Fastforward()
