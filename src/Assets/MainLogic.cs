@@ -348,6 +348,7 @@ public class MainLogic : BaseScreen
         {
             newColor = s_arrColorRange[Random.Range(0, s_arrColorRange.Count)];
         }            
+        oldColor = newColor;
 
         return newColor;
     }
@@ -670,12 +671,12 @@ public class MainLogic : BaseScreen
         var range = string.Empty;
         if (m_arrPresetColors != null)
         {            
+            range = m_arrPresetColors[m_nPresetColorIndex];
             m_nPresetColorIndex++;
             if(m_nPresetColorIndex == m_arrPresetColors.Length)
             {
                 m_nPresetColorIndex = 0;
             }
-            range = m_arrPresetColors[m_nPresetColorIndex];
         }
         var attempts = 0;
         var nextColor = m_arrColorBuffer.Count == 0 ? 
@@ -1178,7 +1179,7 @@ public class MainLogic : BaseScreen
         m_objGrowingCircle.transform.localScale = Vector3.one * 0.2f;
         m_objGrowingCircle.GetComponent<CircleLogic>().GrowToMax();
         m_objGrowingCircle.GetComponent<CircleLogic>().SetColor(DefaultState == GameState.MultiPlayer && MultiplayerLogic.Mode != MultiplayerManager.MultiplayerMode.PlayBot ? m_nNextColor : GetRandomColor());
-        m_objFlashColor = ConstantManager.COLORS[m_nNextColor];
+        m_objFlashColor = ConstantManager.COLORS[m_objGrowingCircle.GetComponent<CircleLogic>().ColorIndex];
         SetFlashing();
     }
 
