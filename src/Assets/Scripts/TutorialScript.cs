@@ -274,9 +274,9 @@ private int m_nArrowIndex = -1;
 
                 if (m_fDelayTimer > 0.0f)
                 {
+                        m_fDelayTimer -= Time.smoothDeltaTime * INTRO_ANIMATION_DURATION / (m_bFrozen ? FREEZE_FACTOR : 1.0f);
                         m_bFrozen = false;
                         m_logic.SetInput(true);
-                        m_fDelayTimer -= Time.smoothDeltaTime * INTRO_ANIMATION_DURATION / (m_bFrozen ? FREEZE_FACTOR : 1.0f);
 
                         return;
                 }

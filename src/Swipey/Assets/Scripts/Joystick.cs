@@ -147,7 +147,7 @@ public class Joystick : MonoBehaviour {
 			GUI.matrix = prevMatrix;
 
 			Rect markerDrawRect = new Rect(m_vecMarkerPosition.x - m_markerRect.width / 2, Screen.height - m_vecMarkerPosition.y - m_markerRect.height / 2, m_markerRect.width, m_markerRect.height);
-			GUI.Label(m_centerRect, Offset + ANGLES[(int)Direction] + "" + Direction);
+			GUI.DrawTexture(markerDrawRect, m_arrCircleTextures[m_bDrawMarker ? 1 : 0]);
 		}
 		else
 		{
