@@ -86,6 +86,48 @@ public class AchievementTests
     }
 
     [Fact]
+    public void AFailedDownloadIsFetchedAgainFromTheMenu()
+    {
+        Server.Start();
+        string dir = Play.Folder(Done);
+        ConnectionManager.HasConnection();   // .NET keeps this first proxy for the probe; the game's requests read http_proxy anew
+        Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:1");
+        try
+        {
+            Play.Restart(dir);
+            Play.ToLevel("MainScreen");
+        }
+        finally
+        {
+            Server.SetProxy();
+        }
+        Assert.False(AchievementManager.GetInstance().IsLoaded());
+        TapButton("button_achievements");
+        Play.ToLevel("AchievementCarousel");
+        Assert.Equal(26, Cards().Length);
+    }
+
+    [Fact]
+    public void ASecondManagerGoesQuietly()
+    {
+        AchievementManager achievements = Start();
+        var log = new System.IO.StringWriter();
+        System.IO.TextWriter console = Console.Error;
+        Console.SetError(log);
+        try
+        {
+            new GameObject("copy").AddComponent<AchievementManager>();
+            Play.Frames(2);
+        }
+        finally
+        {
+            Console.SetError(console);
+        }
+        Assert.DoesNotContain("Exception", log.ToString());
+        Assert.Same(achievements, AchievementManager.GetInstance());
+    }
+
+    [Fact]
     public void TargetTypesKeepProgress()
     {
         AchievementManager achievements = Start("i AC_LOSE_LIFE 5\n");

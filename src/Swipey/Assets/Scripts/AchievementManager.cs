@@ -66,6 +66,7 @@ public class AchievementManager : MonoBehaviour {
 
 	private void RequestAchievementsCallback(WWW webRequest, Util.GenericCallback callback)
 	{
+		m_bLoadingInProgress = false;
 		if(webRequest == null)
 		{
 			return;
@@ -74,6 +75,10 @@ public class AchievementManager : MonoBehaviour {
 		string result = webRequest.text;
 		
 		JSONNode returnData = JSON.Parse(result);
+		if(returnData == null)
+		{
+			return;
+		}
 		
 		foreach(JSONNode map in returnData.AsArray)
 		{
@@ -200,7 +205,10 @@ public class AchievementManager : MonoBehaviour {
 
 	public void OnDestroy()
 	{
-		SaveAchievements();
+		if(m_arrAchievements != null)
+		{
+			SaveAchievements();
+		}
 	}
 
 	public void NewGame()
@@ -383,6 +391,7 @@ public class AchievementManager : MonoBehaviour {
 	        }
 	        else
 	        {
+	            instance.m_bLoadingInProgress = true;
 	            instance.m_arrStoredTextures.Clear();
 	            ConnectionManager.GetInstance().GetTexturesFromZip("https://game-server.example/config/training/achievements/achievements.zip", instance.m_arrStoredTextures, delegate()
 	            {
