@@ -176,6 +176,17 @@ public class SocialTests
     }
 
     [Fact]
+    public void RandomPromptsAskOneOfTheOthers()
+    {
+        Start();
+        Prompts("Random");
+        ConstantManager.MARKETING_AD_DELAY = 1;
+        for (int i = 0; i < 10 && !PopupManager.IsShowing(); i++)
+            Go(i % 2 == 0 ? "CoinCarousel" : "MainScreen");
+        Assert.True(PopupManager.IsShowing());
+    }
+
+    [Fact]
     public void RatePromptOpensTheStoreCountsTheRatingFiveSecondsLaterAndIsNotAskedAgain()
     {
         Start();

@@ -50,6 +50,12 @@ namespace ChartboostSDK
             // No ad network here: nothing is ever cached.
         }
 
+        public static bool hasInterstitial(CBLocation location)
+        {
+            // Nothing is ever cached, so nothing is ever ready.
+            return false;
+        }
+
         public static void showInterstitial(CBLocation location)
         {
             Debug.Log("Chartboost: no interstitial for " + location);

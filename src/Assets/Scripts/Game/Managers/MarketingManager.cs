@@ -383,12 +383,13 @@ public class MarketingManager : MonoBehaviour, ISingletonManager
 
 	private bool ShowChartboostInterstitial()
 	{
-		if(SkinManager.HasFeature("CHARTBOOST"))
+		if(SkinManager.HasFeature("CHARTBOOST") && ChartboostSDK.Chartboost.hasInterstitial(ChartboostSDK.CBLocation.locationFromName(Application.loadedLevelName)))
 		{
 			ChartboostSDK.Chartboost.showInterstitial(ChartboostSDK.CBLocation.locationFromName(Application.loadedLevelName));
+			return true;
 		}
 		
-		return true;
+		return false;
 	}
 
 	private bool ShowFacebookInterstitial()
@@ -445,9 +446,10 @@ public class MarketingManager : MonoBehaviour, ISingletonManager
 		if(SkinManager.HasFeature("ADXMI") && this.m_adxmi != null)
 		{	
 			m_adxmi.Call("requestVideoAd", this.m_activity, null);
+			return true;
 		}
 		
-		return true;
+		return false;
 	}
 
 	public bool ShowVungleInterstitial()
@@ -535,18 +537,22 @@ public class MarketingManager : MonoBehaviour, ISingletonManager
 		if(ConnectionManager.HasConnection())
 		{
 			bool interstitialLoaded = false;
-			try 
+			while(this.m_nWaitTimer > 0 && ConnectionManager.HasConnection())
 			{
-				interstitialLoaded = ((this.m_admob != null && this.m_admob.Call<bool>("isInterstitialLoaded")) ||
-	                      (SkinManager.HasFeature("ADBUDDIZ") && AdBuddizBinding.IsReadyToShowAd()) ||
-				    	  (SkinManager.HasFeature("MOBILECORE") && this.m_mobileCore.isInterstitialReady()));
-			}
-			catch(Exception)
-			{
-			}
-			
-			while(this.m_nWaitTimer > 0 && (this.m_admob == null || !interstitialLoaded) && ConnectionManager.HasConnection())
-			{
+				try 
+				{
+					interstitialLoaded = ((this.m_admob != null && this.m_admob.Call<bool>("isInterstitialLoaded")) ||
+		                      (SkinManager.HasFeature("ADBUDDIZ") && AdBuddizBinding.IsReadyToShowAd()) ||
+					    	  (SkinManager.HasFeature("MOBILECORE") && this.m_mobileCore.isInterstitialReady()));
+				}
+				catch(Exception)
+				{
+				}
+				
+				if(interstitialLoaded)
+				{
+					break;
+				}
 				this.m_nWaitTimer--;
 				yield return new WaitForSeconds(1.0f);
 			}
@@ -646,6 +652,7 @@ public class MarketingManager : MonoBehaviour, ISingletonManager
 		{
 			case MarketingType.Random:
 				int randType = UnityEngine.Random.Range((int)-2, 4);
+				this.m_fMarketingTimer = 0.0f;
 				TriggerMarketingAction((MarketingType)randType);
 				return;
 
