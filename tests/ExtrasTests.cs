@@ -135,6 +135,15 @@ public class ExtrasTests
             Play.Until(() => PlayerPrefs.GetInt("THEME_night") == 1);
             Play.Frames(5);
             Assert.Equal("night", ThemeManager.GetInstance().Id);
+
+            // Signed in from the start, on a fresh install, the reply comes after the first themes file
+            string dir = Play.Folder(Done);
+            FB.Init(null);
+            FB.Login();
+            Player.Setup(dir);
+            Play.ToLevel("MainScreen");
+            Assert.Equal(1, PlayerPrefs.GetInt("THEME_night"));
+            Assert.Equal("night", ThemeManager.GetInstance().Id);
         }
         finally
         {

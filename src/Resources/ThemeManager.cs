@@ -179,6 +179,7 @@ public class ThemeManager : MonoBehaviour
         }
 
         SimpleJSON.JSONNode js = SimpleJSON.JSON.Parse(webRequest.text);
+        m_arrBoughtThemes = new List<string>();
 
         bool changedState = false;
         foreach (SimpleJSON.JSONNode n in js.AsArray)
@@ -247,8 +248,8 @@ public class ThemeManager : MonoBehaviour
         {
             System.IO.StreamReader sr = new System.IO.StreamReader(themeFile);
             string xml = sr.ReadToEnd();
-            LoadStoredThemes(xml);
             sr.Close();
+            LoadStoredThemes(xml);
         }
         else
         {
