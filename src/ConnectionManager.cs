@@ -44,7 +44,7 @@ public class ConnectionManager : MonoBehaviour {
 		List<ConnectionData> arrToRemove = new List<ConnectionData>();
 
 		foreach (ConnectionData arrConnection in m_arrConnections) {
-			if ((DateTime.Now - arrConnection.Started).Seconds > arrConnection.Timeout) {
+			if ((DateTime.Now - arrConnection.Started).TotalSeconds > arrConnection.Timeout) {
 				arrToRemove.Add(arrConnection);
 			}
 		}

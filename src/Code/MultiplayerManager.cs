@@ -70,7 +70,7 @@ public class MultiplayerManager : MonoBehaviour, RealTimeMultiplayerListener
         if (string.IsNullOrEmpty(www.error))
         {
             string ownId = PlayerPrefs.GetString("UNIQUE_ID");
-            foreach (JSONNode node in JSON.Parse(www.text).AsArray)
+            foreach (JSONNode node in (JSON.Parse(www.text) ?? new JSONArray()).AsArray)
             {
                 LeaderboardData row = new LeaderboardData();
                 row.Index = node["rank"].AsInt;

@@ -50,6 +50,7 @@ public class MultiplayerMessage
     public MultiplayerMessage(string _name, int _value)
     {
         Type = MessageType.End;
+        Name = _name;
         Value = _value;
     }
 

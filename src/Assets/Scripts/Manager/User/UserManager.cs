@@ -49,7 +49,8 @@ public class UserManager : MonoBehaviour {
 
     public static int GetDistance()
     {
-        s_nTotalDistance = PlayerPrefs.GetInt("TOTALDISTANCE", 0);
+        if (s_nTotalDistance < 0)
+            s_nTotalDistance = PlayerPrefs.GetInt("TOTALDISTANCE", 0);
 
         return s_nTotalDistance;
     }
@@ -194,8 +195,8 @@ public class UserManager : MonoBehaviour {
 			yield break;
 		}
 
-		JSONNode node = JSONNode.Parse(webRequest.text);
 		try {
+			JSONNode node = JSONNode.Parse(webRequest.text);
 			if(node != null) {
 				// Calculate coins
 				int pendingCoins = node["pending_coins"].AsInt;
