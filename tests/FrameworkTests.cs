@@ -22,6 +22,22 @@ public class FrameworkTests
     }
 
     [Fact]
+    public void APopupRunsTheFirstButtonTapped()
+    {
+        Server.Stop();
+        Play.Start(Returning);
+        Play.ToLevel("MainScreen");
+        string chosen = "";
+        PopupManager.Show("TXT_TITLE_POPUP_PAUSED", new object[] { "TXT_POPUP_ZZZ" }, new[] { "NO", "YES" },
+            new PopupManager.PopupCallback[] { () => chosen += "no", () => chosen += "yes" });
+        Play.Frames(60);
+        Play.Tap("No");
+        Play.Tap("Yes");   // still sliding out
+        Play.Until(() => !PopupManager.IsShowing());
+        Assert.Equal("no", chosen);
+    }
+
+    [Fact]
     public void AnAnimationReachesItsTargetAndCallsBack()
     {
         Play.Start();

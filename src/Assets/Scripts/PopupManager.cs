@@ -588,6 +588,8 @@ public class PopupManager : MonoBehaviour
 	}
 	private void Execute(int index)
 	{
+		if (s_bIsHiding)
+			return;
 		Hide();
 		if (m_arrPopupCallbacks != null && m_arrPopupCallbacks.Length > index && m_arrPopupCallbacks[index] != null)
 			m_cbQueued = m_arrPopupCallbacks[index];
