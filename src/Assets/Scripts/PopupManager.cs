@@ -305,11 +305,11 @@ public class PopupManager : MonoBehaviour
 					}
 				}
 			}
-			if( Input.GetKey( KeyCode.Y ) || Input.GetKey( KeyCode.Return ) )
+			if( Input.GetKeyDown( KeyCode.Y ) || Input.GetKeyDown( KeyCode.Return ) )
 			{
 				Execute(m_sDefaultIndex);
 			}
-			if( Input.GetKey( KeyCode.N ) )
+			if( Input.GetKeyDown( KeyCode.N ) )
 			{
 				Execute(1-m_sDefaultIndex);
 			}
