@@ -23,6 +23,12 @@ public class OnlineTests
         Assert.Contains("getcoins.php?userid=gifted", Server.Get("/admin/log"));
     }
 
+    class Loading : MonoBehaviour, ISingletonManager
+    {
+        public int Completed;
+        public void OnReceive(MetaManager.ManagerMessage message) { Completed++; }
+    }
+
     [Fact]
     public void ALocalConfigEndsItsPartOfTheIntroAndReadsDecimalsWhateverTheLocale()
     {
@@ -54,7 +60,9 @@ public class OnlineTests
     {
         Server.Stop();
         Play.Start();
+        Loading loading = new GameObject("loading").AddComponent<Loading>();
         Play.ToLevel("GenderScreen");
         Assert.False(ConnectionManager.HasConnection());
+        Assert.Equal(1, loading.Completed);
     }
 }

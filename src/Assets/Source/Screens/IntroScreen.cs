@@ -31,6 +31,8 @@ public class IntroScreen : BaseScreen
 
     public void Start()
     {
+        m_nActionCounter++; // the coin request, made once the skin is loaded
+
         string strId = PlayerPrefs.GetString("UNIQUE_ID", Util.GenerateUniqueId());
 
         if (DebugManager.Get<bool>("StartFresh"))
@@ -136,8 +138,11 @@ public class IntroScreen : BaseScreen
             {
                 if (ConnectionManager.HasConnection())
                 {
-                    m_nActionCounter++;
                     UserManager.RetrieveCoins(ConnectionManager.GetInstance(), new Util.GenericCallback(OnActionComplete));
+                }
+                else
+                {
+                    OnActionComplete();
                 }
 
                 m_bCoinsRetrieved = true;
