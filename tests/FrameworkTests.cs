@@ -19,6 +19,9 @@ public class FrameworkTests
         OverlayManager.GetInstance().SetVisible(true, "PurchaseOverlay");
         Play.Frames(60);
         Assert.NotNull(Play.Control(coins));
+        OverlayManager.GetInstance().GetOverlay("PurchaseOverlay").GetComponent<BaseOverlay>().SetVisible(true);   // at once
+        Play.Frames(1);
+        Assert.NotNull(Play.Control(coins));
     }
 
     [Fact]

@@ -121,7 +121,7 @@ public class BaseOverlay : MonoBehaviour
 
     public void SetVisible(bool visible)
     {
-        m_bVisible = false;
+        m_bVisible = visible;
         m_bVisibleQuick = true;
         m_bAnimatingIn = m_bAnimatingOut = false;
     }
