@@ -463,7 +463,7 @@ public class ScreenManager : MonoBehaviour {
 			{
 				m_arrTouchPhases[touch.fingerId].Update(touch);
 				
-				if(touch.phase == TouchPhase.Ended)
+				if(touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled)
 					m_arrTouchPhases.Remove(touch.fingerId);
 			}
 			else

@@ -41,6 +41,25 @@ public class FrameworkTests
     }
 
     [Fact]
+    public void ASwipeAfterACanceledOneTurnsTheCarouselAgain()
+    {
+        Server.Stop();
+        Play.Start(Returning);
+        Play.ToLevel("MainScreen");
+        Play.Tap("Challenges");
+        Play.ToLevel("ChallengeCarousel");
+        // the system cancels a touch instead of ending it, after it swiped
+        var step = typeof(Input).GetMethod("QueueStep", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        foreach (var (phase, x) in new[] { (TouchPhase.Began, 400f), (TouchPhase.Moved, 100f), (TouchPhase.Canceled, 100f) })
+            step.Invoke(null, new object[] { phase, x, 400f });
+        Play.Frames(30);
+        Engine.QueueSwipe(400, 400, 100, 400);
+        Play.Frames(30);
+        var card = Object.FindObjectsOfType(typeof(ChallengeCarouselItem)).Cast<ChallengeCarouselItem>().Single(c => c.Selected);
+        Assert.Equal("3", card.Index.text);
+    }
+
+    [Fact]
     public void AnAnimationReachesItsTargetAndCallsBack()
     {
         Play.Start();
