@@ -129,7 +129,7 @@ public class CharacterCarouselItem : CarouselItem
         }
         string UserSaveData = Application.persistentDataPath + "/Resources/avatar.png";
 
-        FileStream file = File.Open(UserSaveData, FileMode.OpenOrCreate);
+        FileStream file = File.Open(UserSaveData, FileMode.Create);
 
         BinaryWriter bw = new BinaryWriter(file, System.Text.Encoding.UTF8);
 
