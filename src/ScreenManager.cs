@@ -175,7 +175,7 @@ public class ScreenManager : MonoBehaviour {
 		} catch {}
 			
 		if(m_currentScreen != null) {
-			if(lastName.Equals(m_currentScreen.GetName()))
+			if(lastName.Equals(m_currentScreen.GetName()) || lastName == string.Empty)
 			{
 				lastName = "QuitScreen";
 			}
