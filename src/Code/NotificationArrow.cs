@@ -36,7 +36,7 @@ public class NotificationArrow : MonoBehaviour
         m_tapHereStyle = ScreenManager.GetInstance().GetDefaultSkin().FindStyle("TapHere");
         m_tapHereStyle.fontSize = TextManager.ResizeText(40);
         m_strMainText = "TXT_INTROTUTORIAL_TAP".L();
-        m_strAdditionalText = "TXT_INTROTUTORIAL_HERE".L();
+        m_strAdditionalText = additionalText == string.Empty ? "TXT_INTROTUTORIAL_HERE".L() : additionalText;
     }
 
     public void Update()
