@@ -24,6 +24,8 @@ public class Dimmer : MonoBehaviour
     // Update is called once per frame
     public void Update()
     {
+        // Fade
+        m_fAlpha += m_fAlphaInc;
     }
 
     public void Init(bool animateIn, bool showIcon = true)
@@ -35,9 +37,6 @@ public class Dimmer : MonoBehaviour
 
     public void OnGUI()
     {
-        // Fade
-        m_fAlpha += m_fAlphaInc;
-
         // Paint the screen
         GUI.depth = -1000;
         GUI.color = new Color(0, 0, 0, Mathf.Clamp01(m_fAlpha));
