@@ -107,13 +107,13 @@ public class LeaderboardScreen : BaseScreen
 
         for (int i = 0; i < Mathf.Min(m_nTotalRows, data.Length); i++)
         {
-            GameObject element = Instantiate(RowTemplate, new Vector3(0.5f, 0.67f - i * 0.07f, 0.0f), Quaternion.identity) as GameObject;
-            RowElement row = element.GetComponent<RowElement>();
-
             if (data[i] == null)
             {
                 continue;
             }
+
+            GameObject element = Instantiate(RowTemplate, new Vector3(0.5f, 0.67f - i * 0.07f, 0.0f), Quaternion.identity) as GameObject;
+            RowElement row = element.GetComponent<RowElement>();
 
             if (data[i].OwnPlayer)
             {
