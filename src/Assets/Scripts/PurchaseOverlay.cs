@@ -79,7 +79,7 @@ public class PurchaseOverlay : BaseOverlay
 		moreRect = new Persistent<Rect>(new Rect(addCoinsRect.Value.x, m_nPadding + addCoinsRect.Value.size.y * 0.32f, addCoinsRect.Value.width, addCoinsRect.Value.height * 0.2f));
 		titleRect = new Persistent<Rect>(new Rect(m_nPadding + backRect.Value.width, m_nPadding, addCoinsRect.Value.x - backRect.Value.xMax, 8f * m_nPadding));
 
-		m_arrRects = new Persistent<Rect>[]{backRect, titleRect, coinRect, coinIconRect, addCoinsRect, topBarRect, moreRect, topDividerRect};
+		m_arrRects = new Persistent<Rect>[]{backRect, titleRect, coinRect, coinIconRect, addCoinsRect, topBarRect, moreRect, topDividerRect, buyCoinsRect};
 		
 		m_arrInitialOffsets = new float[]{backRect.Value.min.y,
 										   titleRect.Value.min.y,
@@ -88,7 +88,8 @@ public class PurchaseOverlay : BaseOverlay
 										   addCoinsRect.Value.min.y,
 										   topBarRect.Value.min.y,
 										   moreRect.Value.min.y,
-										   topDividerRect.Value.min.y};
+										   topDividerRect.Value.min.y,
+										   buyCoinsRect.Value.min.y};
 		
 		m_topStyle = GuiSkin.GetStyle("TopBar");
 		m_topStyle.fontSize = (int)m_nFontSize;
