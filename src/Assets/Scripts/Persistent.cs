@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class Persistent<T> {
+	public T	Value;
+	public Persistent(T _value) { Value = _value; }
+}
