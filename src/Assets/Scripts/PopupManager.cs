@@ -252,31 +252,31 @@ public class PopupManager : MonoBehaviour
 		m_centerButtonStyle.hover.textColor = m_centerButtonStyle.active.textColor = Color.white;
 
 		// Backgrounds
-		float freak = 10f*screenHeight/800;
-		m_backgroundStyle.border.left = m_backgroundStyle.border.right = m_backgroundStyle.border.top = m_backgroundStyle.border.bottom = (int) (freak);
+		float pixels = 10f*screenHeight/800;
+		m_backgroundStyle.border.left = m_backgroundStyle.border.right = m_backgroundStyle.border.top = m_backgroundStyle.border.bottom = (int) (pixels);
 		
 		// Left
 		m_leftButtonStyle.normal.background = ButtonSecondary;
 		m_leftButtonStyle.active.background = m_leftButtonStyle.hover.background = ButtonSecondaryPressed;
-		freak = 5f*screenHeight/800;
-		m_leftButtonStyle.border.top = m_leftButtonStyle.border.right = m_leftButtonStyle.border.bottom = m_leftButtonStyle.border.left = (int) (freak);
+		pixels = 5f*screenHeight/800;
+		m_leftButtonStyle.border.top = m_leftButtonStyle.border.right = m_leftButtonStyle.border.bottom = m_leftButtonStyle.border.left = (int) (pixels);
 		
 		// Center
 		m_centerButtonStyle.normal.background = ButtonLarge;
 		m_centerButtonStyle.active.background = m_centerButtonStyle.hover.background = ButtonLargePressed;
-		freak = 5f*screenHeight/800;
-		m_centerButtonStyle.border.left = m_centerButtonStyle.border.top = m_centerButtonStyle.border.bottom = m_centerButtonStyle.border.right = (int) (freak);
-		freak = 5f*screenHeight/800;
-		m_centerButtonStyle.padding.left = m_centerButtonStyle.padding.top = m_centerButtonStyle.padding.bottom = m_centerButtonStyle.padding.right = (int) (freak);
+		pixels = 5f*screenHeight/800;
+		m_centerButtonStyle.border.left = m_centerButtonStyle.border.top = m_centerButtonStyle.border.bottom = m_centerButtonStyle.border.right = (int) (pixels);
+		pixels = 5f*screenHeight/800;
+		m_centerButtonStyle.padding.left = m_centerButtonStyle.padding.top = m_centerButtonStyle.padding.bottom = m_centerButtonStyle.padding.right = (int) (pixels);
 
 		// Right
 		m_rightButtonStyle.normal.background = ButtonMain;
 		m_rightButtonStyle.active.background = m_rightButtonStyle.hover.background = ButtonMainPressed;
-		freak = 5f*screenHeight/800;
-		m_rightButtonStyle.border.left = m_rightButtonStyle.border.top = m_rightButtonStyle.border.right = m_rightButtonStyle.border.bottom = (int) (freak);
+		pixels = 5f*screenHeight/800;
+		m_rightButtonStyle.border.left = m_rightButtonStyle.border.top = m_rightButtonStyle.border.right = m_rightButtonStyle.border.bottom = (int) (pixels);
 
 		// Scaling fonts
-		factor = ANIMATION_DURATION * screenHeight / 800;
+		factor = 40f * screenHeight / 800;
 		m_centerButtonStyle.fontSize = m_rightButtonStyle.fontSize = m_leftButtonStyle.fontSize = (int) (factor);
 
 		if (s_bIsShowing)
