@@ -256,7 +256,7 @@ public class GamePowerup
 	{
 		m_powerupText.text = m_sName;
 		
-		Vector3 text = m_powerupText.transform.position;		
+		Vector3 textPosition = m_powerupText.transform.position;		
 		bool flipped = false;
 
 		if(m_mainLogic != null)
@@ -265,16 +265,16 @@ public class GamePowerup
 		}
 		if(m_nIntroTextAnimationDelay > 0)
 		{
-			text = Vector3.MoveTowards(m_powerupText.transform.position, flipped ? POWERUP_TEXT_F_POSITION : POWERUP_TEXT_POSITION, m_bFast ? 0.8f : 0.5f);
+			textPosition = Vector3.MoveTowards(m_powerupText.transform.position, flipped ? POWERUP_TEXT_F_POSITION : POWERUP_TEXT_POSITION, m_bFast ? 0.8f : 0.5f);
 			m_nIntroTextAnimationDelay -= m_bFast ? 3 : 1;
 			m_nOutroAnimationDelay = ANIMATION_DELAY;
 		}
 		else if(m_nOutroAnimationDelay > 0)
 		{
-			text = Vector3.MoveTowards(m_powerupText.transform.position, flipped ? TEXT_FINAL_F_POSITION : TEXT_FINAL_POSITION, m_bFast ? 0.8f : 0.5f);
+			textPosition = Vector3.MoveTowards(m_powerupText.transform.position, flipped ? TEXT_FINAL_F_POSITION : TEXT_FINAL_POSITION, m_bFast ? 0.8f : 0.5f);
 			m_nOutroTextAnimationDelay -= m_bFast ? 3 : 1;
 		}
-		m_powerupText.transform.position = text;
+		m_powerupText.transform.position = textPosition;
 
 		if(m_nButtonDisabledTimer >= 0) m_nButtonDisabledTimer--;
 		if(m_nButtonCanBuyTimer > 0) m_nButtonCanBuyTimer--;
@@ -300,7 +300,7 @@ public class GamePowerup
 			Stop();
 		}
 		
-		Vector3 icon = m_object.transform.position;
+		Vector3 iconPosition = m_object.transform.position;
 		Vector3 scale = m_object.transform.localScale;
 		
 		m_object.GetComponent<SpriteRenderer>().color =  m_fMainTimer < 2f ? Color.clear : colorStart; 
@@ -326,7 +326,7 @@ public class GamePowerup
 				newPosition += new Vector3((flipped ? -1 : 1) * 0.91f, -0.69f, 0f);
 			break;
 			}			
-			icon = Vector3.MoveTowards(m_object.transform.position, newPosition, m_bFast ? 0.8f : 0.1f);
+			iconPosition = Vector3.MoveTowards(m_object.transform.position, newPosition, m_bFast ? 0.8f : 0.1f);
 			scale = Vector3.MoveTowards(m_object.transform.localScale, Vector3.one * POWERUP_ICON_ACTIVE_SCALE, m_bFast ? 0.6f : 0.1f);
 			
 			if(scale.x <= POWERUP_ICON_CHANGE_SCALE && !m_bSmallIcon)
@@ -342,17 +342,17 @@ public class GamePowerup
 		{
 			if(m_nIntroAnimationDelay > 0)
 			{
-				icon = Vector3.MoveTowards(m_object.transform.position, flipped ? POWERUP_ICON_F_POSITION : POWERUP_ICON_POSITION, POWERUP_ICON_ACTIVE_SCALE);
+				iconPosition = Vector3.MoveTowards(m_object.transform.position, flipped ? POWERUP_ICON_F_POSITION : POWERUP_ICON_POSITION, 0.3f);
 				m_nIntroAnimationDelay--;
 			}
 			else if(m_nOutroAnimationDelay > 0 && m_nShrink < 0)
 			{
-				icon = Vector3.MoveTowards(m_object.transform.position, flipped ? INTRO_F_POSITION : INTRO_POSITION, POWERUP_ICON_ACTIVE_SCALE);
+				iconPosition = Vector3.MoveTowards(m_object.transform.position, flipped ? INTRO_F_POSITION : INTRO_POSITION, 0.3f);
 				m_nOutroAnimationDelay--;
 			}
 		}
 		
-		m_object.transform.position =  icon;
+		m_object.transform.position =  iconPosition;
 		m_object.transform.localScale = scale;
 
 		if(m_bFast)
