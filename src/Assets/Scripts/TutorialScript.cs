@@ -41,8 +41,8 @@ public class TutorialScript : MonoBehaviour
         private bool m_bFullscreenText = true;
 
         private string m_strIntroText = string.Empty;
-        private float m_fAnimationTimer = 60.0f;
-        private float m_fAlpha = 0.04f;
+        private float m_fAnimationTimer = INTRO_ANIMATION_DURATION;
+        private float m_fAlpha = INTRO_ALPHA_STEP;
         private float m_fAlphaInc = 0.02f;
         private float m_fFreezeTimer;
         private float m_fDelayTimer;
@@ -353,9 +353,9 @@ default:
                                 m_nCorrectSwipes--;
                                 m_nMagnetPowerupDelay++;
                         }
-                        else if (m_nCorrectSwipes > 7 && (m_nCorrectSwipes - POWERUP_START - 1) < s_powerupHighlightPosition.Length)
+                        else if (m_nCorrectSwipes > POWERUP_START && (m_nCorrectSwipes - POWERUP_START - 1) < s_powerupHighlightPosition.Length)
                         {
-                                NewHighlightArrow(s_powerupHighlightPosition[m_nCorrectSwipes - 7 - 1], true);
+                                NewHighlightArrow(s_powerupHighlightPosition[m_nCorrectSwipes - POWERUP_START - 1], true);
 
                                 m_bChangeTexts = false;
 
@@ -445,25 +445,25 @@ default:
         {
                 var ratio = Screen.height / 800.0f;
 
-                var strArray = array[tutorialIndex];
+                var texts = array[tutorialIndex];
 
-                var str1 = strArray[0].L();
-                var str2 = strArray.Length > 1 ? strArray[1].L() : string.Empty;
+                var mainText = texts[0].L();
+                var secondaryText = texts.Length > 1 ? texts[1].L() : string.Empty;
 
                 var color = (m_logic == null) ? ConstantManager.COLORS[0] : m_logic.GetColor();
             color = new Color(color.r, color.g, color.b, 0.0f);
 
             m_bFadeTextIn = true;
 
-                TextMain.text = str1;
+                TextMain.text = mainText;
                 TextMain.color = color;
                 TextMain.transform.position = new Vector3(
                             m_bFullscreenText ? FULLSCREEN_X : (m_bFlipped ? LEFT_X : RIGHT_X),
-            m_bFullscreenText ? DOWN_Y : strArray.Length == 1 ? MIDDLE_Y : TOP_Y , TextMain.transform.position.z);
+            m_bFullscreenText ? DOWN_Y : texts.Length == 1 ? MIDDLE_Y : TOP_Y , TextMain.transform.position.z);
                 TextMain.fontSize = (int) ((m_bFullscreenText ? FULLSCREEN_SIZE : RIGHT_SIZE) * ratio);
                 TextIntro.fontSize = TextMain.fontSize;
 
-                TextSecondary.text = str2;
+                TextSecondary.text = secondaryText;
                 TextSecondary.color = color;
                 TextSecondary.transform.position = new Vector3(
                             m_bFullscreenText ? FULLSCREEN_X : (m_bFlipped ? LEFT_X : RIGHT_X),
@@ -504,11 +504,11 @@ default:
 
         void Update()
         {
-                Time.timeScale = 1.0f * (m_bFrozen ? FREEZE_FACTOR : 1.0f);
+                Time.timeScale = m_bFrozen ? FREEZE_FACTOR : 1.0f;
 
-                var alpha = m_fAlpha * Time.smoothDeltaTime * INTRO_ANIMATION_DURATION / (m_bFrozen ? FREEZE_FACTOR : 1.0f);
+                var alpha = m_fAlpha * Time.smoothDeltaTime * 60.0f / (m_bFrozen ? FREEZE_FACTOR : 1.0f);
 
-                Finger.transform.position += m_vecSpeed * 1.0f * (m_bFlipped ? -1 : 1);
+                Finger.transform.position += m_vecSpeed * (m_bFlipped ? -1 : 1);
                 if (!m_bFlipped && Finger.transform.position.x > 2.0f || m_bFlipped && Finger.transform.position.x < -2.0f)
                 {
                         Finger.transform.position = new Vector3(m_bFlipped ? 2.0f : -2.0f, Finger.transform.position.y);
