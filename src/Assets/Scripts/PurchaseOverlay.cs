@@ -45,7 +45,7 @@ public class PurchaseOverlay : BaseOverlay
 	private bool m_bCoinIcon;
 	
 	private int m_nChangeTitleTimer;
-	private int m_nNotTimer;
+	private int m_nNotEnoughTimer;
 	private int m_nHighlightTimer;
 	
 	private GUIStyle m_topStyle;
@@ -118,7 +118,7 @@ public class PurchaseOverlay : BaseOverlay
 			return;
 		} 
 		
-		if(m_nNotTimer >= 0) m_nNotTimer--;
+		if(m_nNotEnoughTimer >= 0) m_nNotEnoughTimer--;
 		if(m_nHighlightTimer >= 0) m_nHighlightTimer--;
 		CheckTitle();
 	}
@@ -155,7 +155,7 @@ public class PurchaseOverlay : BaseOverlay
 		}
 
 		Color countColor = SkinManager.GetColor("ui", 1);
-		if(m_nNotTimer > 0 || m_nHighlightTimer > 0)
+		if(m_nNotEnoughTimer > 0 || m_nHighlightTimer > 0)
 		{
 			float alpha = Mathf.PingPong (Time.time, 1.0f);
 			countColor = new Color(1f, alpha, alpha, 1f);
@@ -255,7 +255,7 @@ public class PurchaseOverlay : BaseOverlay
 		}
 		else
 		{
-			m_strNextTitle = m_nNotTimer > 0 ? "TXT_NOCOINS".L() : ScreenManager.GetInstance().GetScreenLabel();
+			m_strNextTitle = m_nNotEnoughTimer > 0 ? "TXT_NOCOINS".L() : ScreenManager.GetInstance().GetScreenLabel();
 			
 			if(m_strNextTitle != m_strTitle)
 			{
@@ -266,7 +266,7 @@ public class PurchaseOverlay : BaseOverlay
 	
 	public void NotEnough()
 	{
-		m_nNotTimer = NOTENOUGH_TIMER;
+		m_nNotEnoughTimer = NOTENOUGH_TIMER;
 	}
 	
 	public void Highlight()
