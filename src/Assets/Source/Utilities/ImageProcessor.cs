@@ -38,13 +38,13 @@ public class ImageProcessor
         for (int i = 0; i < pixels.Length; i++)
         {
             Color c = pixels[i];
-            float a = ((float)(int)(c.r * levels)) / levels;
-            float b = ((float)(int)(c.g * levels)) / levels;
-            float cl = ((float)(int)(c.b * levels)) / levels;
-            float al = 1;
-            a *= 1.3f;
-            b *= 1.3f;
-            cl *= 1.3f;
+            float red = ((float)(int)(c.r * levels)) / levels;
+            float green = ((float)(int)(c.g * levels)) / levels;
+            float blue = ((float)(int)(c.b * levels)) / levels;
+            float alpha = 1;
+            red *= 1.3f;
+            green *= 1.3f;
+            blue *= 1.3f;
             int xPos = i % w;
             int yPos = i / w;
             Vector2 pos = new Vector2(xPos, yPos);
@@ -54,18 +54,18 @@ public class ImageProcessor
 
             if (!circle || distance < w / 2-bound)
             {
-                al = 1;
+                alpha = 1;
             }
             else if (distance > w / 2 + bound)
             {
-                al = 0;
+                alpha = 0;
             }
             else
             {
-                al = ((distance - w / 4 + bound) / bound) * 0.5f;
+                alpha = ((distance - w / 4 + bound) / bound) * 0.5f;
             }
 
-            pixels[i] = new Color(a, b, cl, al);
+            pixels[i] = new Color(red, green, blue, alpha);
         }
 
         Texture2D output = new Texture2D(source.width, source.height, TextureFormat.ARGB32, false);
@@ -102,10 +102,8 @@ public class ImageProcessor
         for (i = 0; i < len; i++)
         {
             
-            float fpxf = (i % xWidth);
-            float fpyf = Mathf.Floor(i / xWidth);
-            fpx = (float)fpxf;
-            fpy = (float)fpyf;
+            fpx = i % xWidth;
+            fpy = Mathf.Floor(i / xWidth);
 
             //*** Calculate the position on the original canvas
             fcords.x = fpx / xWidth * sourceSize.x;
@@ -170,7 +168,7 @@ public class ImageProcessor
                 }
 
                 //*** Average Color
-                resultColors[i] = oColorTemp / (float)gridCount;
+                resultColors[i] = oColorTemp / gridCount;
 
             }
             
