@@ -75,14 +75,14 @@ public class Wyvern : MonoBehaviour
         str = str + "?total_score=" + PlayerPrefs.GetInt("TOTAL_SCORE", 0);
         str = str + "&max_score=" + PlayerPrefs.GetInt("MAX_SCORE", 0);
 
-        string str3 = str + "&size=" + Screen.width+"x"+Screen.height;
-        str3 = str3 + "&device_name=" + WWW.EscapeURL(SystemInfo.deviceName);
-        str3 = str3 + "&device_model=" + WWW.EscapeURL(SystemInfo.deviceModel);
-        str3 = str3 + "&device_os=" + WWW.EscapeURL(SystemInfo.operatingSystem);
-        str3 = str3 + "&platform=" + WWW.EscapeURL(string.Concat(string.Empty, Application.platform));
+        str = str + "&size=" + Screen.width+"x"+Screen.height;
+        str = str + "&device_name=" + WWW.EscapeURL(SystemInfo.deviceName);
+        str = str + "&device_model=" + WWW.EscapeURL(SystemInfo.deviceModel);
+        str = str + "&device_os=" + WWW.EscapeURL(SystemInfo.operatingSystem);
+        str = str + "&platform=" + WWW.EscapeURL(string.Concat(string.Empty, Application.platform));
 
 
-        return str3;
+        return str;
     }
 
     public string GetVersion()
@@ -132,23 +132,23 @@ public class Wyvern : MonoBehaviour
 
     private void ParseXml()
     {
-        XmlNode xmlNode = this.m_xmlDoc.DocumentElement;
-        if (xmlNode.Name != this.RootElementName)
+        XmlNode rootNode = this.m_xmlDoc.DocumentElement;
+        if (rootNode.Name != this.RootElementName)
         {
-            Debug.LogError("XMLERROR: Wrong format! Expected " + this.RootElementName + ", received " + xmlNode.Name);
+            Debug.LogError("XMLERROR: Wrong format! Expected " + this.RootElementName + ", received " + rootNode.Name);
             return;
         }
-        this.m_strVersion = xmlNode.Attributes["VER"].Value;
-        foreach (XmlNode xmlNode2 in xmlNode.ChildNodes)
+        this.m_strVersion = rootNode.Attributes["VER"].Value;
+        foreach (XmlNode childNode in rootNode.ChildNodes)
         {
 
-            if (xmlNode2.Name == "scenarios")
+            if (childNode.Name == "scenarios")
             {
-                this.ChooseScenario(xmlNode2);
+                this.ChooseScenario(childNode);
             }
-            else if (xmlNode2.Name == "scenario" && (xmlNode2.Attributes["NAME"].Value == "default" || xmlNode2.Attributes["NAME"].Value == this.m_strCurrentScenario))
+            else if (childNode.Name == "scenario" && (childNode.Attributes["NAME"].Value == "default" || childNode.Attributes["NAME"].Value == this.m_strCurrentScenario))
             {
-                this.ProcessScenario(xmlNode2);
+                this.ProcessScenario(childNode);
             }
         }
         this.SetVersion();
@@ -159,10 +159,10 @@ public class Wyvern : MonoBehaviour
 
         var intWeights = new List<int>();
         var strOptions = new List<string>();
-        foreach (XmlNode obj in childNode.ChildNodes)
+        foreach (XmlNode optionNode in childNode.ChildNodes)
         {
-            intWeights.Add(int.Parse(obj.Attributes["WEIGHT"].Value));
-            strOptions.Add(obj.Attributes["NAME"].Value);
+            intWeights.Add(int.Parse(optionNode.Attributes["WEIGHT"].Value));
+            strOptions.Add(optionNode.Attributes["NAME"].Value);
         }
 
         var randomNumber = UnityEngine.Random.Range(0, 100);
@@ -205,13 +205,13 @@ public class Wyvern : MonoBehaviour
         {
             return;
         }
-        string value = childNode.Attributes["NAME"].Value;
-        string value2 = childNode.Attributes["VALUE"].Value;
-        if (this.m_arrValues.ContainsKey(value))
+        string name = childNode.Attributes["NAME"].Value;
+        string value = childNode.Attributes["VALUE"].Value;
+        if (this.m_arrValues.ContainsKey(name))
         {
-            this.m_arrValues.Remove(value);
+            this.m_arrValues.Remove(name);
         }
-        this.m_arrValues.Add(value, value2);
+        this.m_arrValues.Add(name, value);
     }
 
     private void SetVersion()
@@ -222,10 +222,9 @@ public class Wyvern : MonoBehaviour
     public void SetStatics(Type constantType)
     {
         FieldInfo[] fields = constantType.GetFields();
-        FieldInfo[] array = fields;
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < fields.Length; i++)
         {
-            FieldInfo fieldInfo = array[i];
+            FieldInfo fieldInfo = fields[i];
             if (m_arrValues.ContainsKey(fieldInfo.Name))
             {
                 TypeCode typeCode = Type.GetTypeCode(fieldInfo.FieldType);
