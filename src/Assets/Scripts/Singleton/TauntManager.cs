@@ -83,11 +83,11 @@ public class TauntManager : MonoBehaviour {
 			if(node.NodeType != XmlNodeType.Element)
 				continue;
 
-			Taunt texto = new Taunt();
-			texto.Text = node.InnerXml;
-			texto.Text = texto.Text.Replace("\n", string.Empty).Replace("\r", string.Empty).Replace("\t", string.Empty).Replace("|", "\n");
-			texto.Size = node.Attributes["size"] != null ? int.Parse(node.Attributes["size"].Value) : 30;
-			texto.Apple = node.Attributes["apple"] != null ? bool.Parse(node.Attributes["apple"].Value) : true;
+			Taunt taunt = new Taunt();
+			taunt.Text = node.InnerXml;
+			taunt.Text = taunt.Text.Replace("\n", string.Empty).Replace("\r", string.Empty).Replace("\t", string.Empty).Replace("|", "\n");
+			taunt.Size = node.Attributes["size"] != null ? int.Parse(node.Attributes["size"].Value) : 30;
+			taunt.Apple = node.Attributes["apple"] != null ? bool.Parse(node.Attributes["apple"].Value) : true;
 			
 			string type = node.Attributes["type"] != null ? node.Attributes["type"].Value : "default";
 			
@@ -99,8 +99,8 @@ public class TauntManager : MonoBehaviour {
 			}
 			
 			// INDEX //
-			texto.Index = m_arrTaunts[type].Count + 1;
-			m_arrTaunts[type].Add(texto);
+			taunt.Index = m_arrTaunts[type].Count + 1;
+			m_arrTaunts[type].Add(taunt);
 		}		
 	}
 	
