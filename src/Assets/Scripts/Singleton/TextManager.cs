@@ -12,7 +12,7 @@ public class TextManager : MonoBehaviour {
 	public Font MessageFont; 
 	
 	// INTERNALS //
-	private List<TextMesh> m_arrTextTemplates; 
+	private List<TextMesh> m_arrTexts; 
 
 	// MANAGER INSTANCE //
 	public static TextManager GetInstance()
@@ -33,42 +33,42 @@ public class TextManager : MonoBehaviour {
 		
 		DontDestroyOnLoad(this);
 		
-		m_arrTextTemplates = new List<TextMesh>();
+		m_arrTexts = new List<TextMesh>();
 	}
 	
 	public void OnLevelWasLoaded(int level) {
-		m_arrTextTemplates.Clear();
+		m_arrTexts.Clear();
 	}
 	
 	// PUBLIC INTERFACE //
-	public void Add(Vector3 position, int number, float speed = 5) {
+	public void Add(Vector3 position, int number, float alpha = 5) {
 		
 		if(number == 0)
 			return;
 		
-		Add(position, "+ " + number, speed);
+		Add(position, "+ " + number, alpha);
 	}	
 	
-	public void Add(Vector3 position, int number, Color color, float speed = 5) {
+	public void Add(Vector3 position, int number, Color color, float alpha = 5) {
 		
 		if(number == 0)
 			return;
 		
-		Add(position, "+ " + number, color, speed);
+		Add(position, "+ " + number, color, alpha);
 	}
 	
-	public void Add(Vector3 position, string text, float speed = 5) {
-		Add (position, text, Color.white, speed);
+	public void Add(Vector3 position, string text, float alpha = 5) {
+		Add (position, text, Color.white, alpha);
 	}
 		
-	public void Add(Vector3 position, string text, Color color, float speed = 5) {
+	public void Add(Vector3 position, string text, Color color, float alpha = 5) {
 
 		TextMesh tm = Instantiate(TextTemplate, position, Quaternion.identity) as TextMesh;	
 		tm.text = text;
-		tm.color = new Color(color.r, color.g, color.b, speed);
+		tm.color = new Color(color.r, color.g, color.b, alpha);
 		tm.renderer.sortingOrder = 5100;
 		
-		m_arrTextTemplates.Add(tm);
+		m_arrTexts.Add(tm);
 	}
 	
 	private Vector3 m_vecShadow = ConstantManager.SHADOW_OFFSET;
@@ -78,10 +78,10 @@ public class TextManager : MonoBehaviour {
 		List<TextMesh> toBeDeleted = new List<TextMesh>();
 
 		// REMOVE ALL NULL //
-		m_arrTextTemplates.RemoveAll(tm => tm == null);
+		m_arrTexts.RemoveAll(tm => tm == null);
 			 
 		
-		foreach(TextMesh tm in m_arrTextTemplates) {
+		foreach(TextMesh tm in m_arrTexts) {
 			tm.color = new Color(tm.color.r, tm.color.g, tm.color.b, tm.color.a - 0.01f);
 			
 			// SCALE //
@@ -96,7 +96,7 @@ public class TextManager : MonoBehaviour {
 		
 		foreach(TextMesh del in toBeDeleted) {
 			Destroy(del.gameObject);
-			m_arrTextTemplates.Remove(del);
+			m_arrTexts.Remove(del);
 		}
 	}
 	
