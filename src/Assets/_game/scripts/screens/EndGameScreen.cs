@@ -17,8 +17,8 @@ public class EndGameScreen : BaseMenu {
 	private int m_nCoinTimer;
 	private int m_nBounceTimer;
 	private int m_nAnimateTimer;
-	private float m_nTauntPosition = 0.635f;
-	private float m_nLogoPosition;
+	private float m_fTauntPosition = 0.635f;
+	private float m_fLogoPosition;
 	private bool m_bAnimatingOut;
 	private bool m_bTextEnabled;
 	private SpriteRenderer m_centerIconRenderer;
@@ -77,7 +77,7 @@ public class EndGameScreen : BaseMenu {
 	}
 	
 	private void InitComponents () {
-		m_nLogoPosition = 3.1f;
+		m_fLogoPosition = 3.1f;
 		Color c = SkinManager.GetColor ("ui", 0);
 		TauntManager.Taunt t = UserManager.LastTaunt;
 		if (UserManager.NewGame) {
@@ -172,14 +172,14 @@ public class EndGameScreen : BaseMenu {
 		if (m_nAnimateTimer > 0) {
 			m_nAnimateTimer--;
 
-			float logox = m_bAnimatingOut ? Util.BounceEaseOut(ANIMATION_DURATION - m_nAnimateTimer, m_nLogoPosition, 0.4f, 100) : Util.BounceEaseOut(ANIMATION_DURATION - m_nAnimateTimer, m_nLogoPosition+0.4f, -0.4f, 200);
+			float logox = m_bAnimatingOut ? Util.BounceEaseOut(ANIMATION_DURATION - m_nAnimateTimer, m_fLogoPosition, 0.4f, 100) : Util.BounceEaseOut(ANIMATION_DURATION - m_nAnimateTimer, m_fLogoPosition+0.4f, -0.4f, 200);
 			ScoreContainer.transform.position = new Vector3(ScoreContainer.transform.position.x, logox, ScoreContainer.transform.position.z);
-			float tauntpos = m_bAnimatingOut ? Util.ElasticEaseOut(ANIMATION_DURATION - m_nAnimateTimer, m_nTauntPosition, 1f, 100) : Util.ElasticEaseOut(ANIMATION_DURATION - m_nAnimateTimer, 1f+m_nTauntPosition, -1f, 200);
+			float tauntpos = m_bAnimatingOut ? Util.ElasticEaseOut(ANIMATION_DURATION - m_nAnimateTimer, m_fTauntPosition, 1f, 100) : Util.ElasticEaseOut(ANIMATION_DURATION - m_nAnimateTimer, 1f+m_fTauntPosition, -1f, 200);
 		}
 		
 		if (m_nBounceTimer > 0) {
 			m_nBounceTimer--;
-			float logox = m_nBounceTimer > BOUNCE_DURATION /2 ? Util.ElasticEaseIn(BOUNCE_DURATION/2 - (m_nBounceTimer - BOUNCE_DURATION/2), m_nLogoPosition, 0.02f, BOUNCE_DURATION/2) : Util.ElasticEaseOut(BOUNCE_DURATION/2 - m_nBounceTimer, m_nLogoPosition+0.02f, -0.02f, BOUNCE_DURATION/2);
+			float logox = m_nBounceTimer > BOUNCE_DURATION /2 ? Util.ElasticEaseIn(BOUNCE_DURATION/2 - (m_nBounceTimer - BOUNCE_DURATION/2), m_fLogoPosition, 0.02f, BOUNCE_DURATION/2) : Util.ElasticEaseOut(BOUNCE_DURATION/2 - m_nBounceTimer, m_fLogoPosition+0.02f, -0.02f, BOUNCE_DURATION/2);
 			ScoreContainer.transform.position = new Vector3(ScoreContainer.transform.position.x, logox, ScoreContainer.transform.position.z);
 		}
 		
