@@ -270,9 +270,7 @@ public class SoakManager : MonoBehaviour {
 		
 		WaitFor(swipeParam[2]);
 		
-		int interval = int.Parse(swipeParam[3]);
-
-		m_nSwipeInterval = interval;
+		m_nSwipeInterval = int.Parse(swipeParam[3]);
 	}
 	
 	private void WaitFor(string what) {

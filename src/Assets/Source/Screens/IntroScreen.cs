@@ -158,7 +158,7 @@ public class IntroScreen : BaseScreen
 
         if (BlackScreen != null)
         {
-            GUI.DrawTexture(new Rect(0f, 0f, (float)Screen.width, (float)Screen.height), BlackScreen);
+            GUI.DrawTexture(new Rect(0f, 0f, Screen.width, Screen.height), BlackScreen);
         }
     }
 

@@ -31,7 +31,6 @@ public class PlayerPrefsSerializer
             return default(T);
         }
 
-        T obj = (T)fieldSerializer.Deserialize(new StringReader(objectAsString));
-        return obj;
+        return (T)fieldSerializer.Deserialize(new StringReader(objectAsString));
     }
 }
