@@ -39,7 +39,7 @@ public class ScoreOverlay : BaseOverlay {
     private static Vector3 s_newRotation;
     private static Vector3 s_newScale;
     
-    private static float s_nMotionStep = 0.5f;
+    private static float s_fMotionStep = 0.5f;
     private static int s_nTimer = 40;
     private static int s_nHalfTimer = 20;
     
@@ -237,7 +237,7 @@ public class ScoreOverlay : BaseOverlay {
     private bool IncrementScorePosition() {
         int scoreDifference = m_nUpdatedScore - m_nTrackingScore;
         
-        s_nMotionStep = scoreDifference == 0 ? 0.5f : 1f;
+        s_fMotionStep = scoreDifference == 0 ? 0.5f : 1f;
         s_nTimer = scoreDifference == 0 ? 20 : 6;
         s_nHalfTimer = scoreDifference == 0 ? 10 : 3;
         
@@ -260,7 +260,7 @@ public class ScoreOverlay : BaseOverlay {
         s_newPosition = s_bFlipped ? s_positionFlipped : s_positionNotFlipped;
 
         if(m_nTimer > m_nHalfTimer) {
-            s_newPosition = Vector3.MoveTowards(ScoreText.transform.position, s_bFlipped ? s_positionLeft : s_positionRight, s_nMotionStep);
+            s_newPosition = Vector3.MoveTowards(ScoreText.transform.position, s_bFlipped ? s_positionLeft : s_positionRight, s_fMotionStep);
             m_nTimer--;
         } else if(m_nTimer == m_nHalfTimer) {
             ScoreText.text = m_nTrackingScore <= 0 ? string.Empty : m_nTrackingScore.ToString();
@@ -268,7 +268,7 @@ public class ScoreOverlay : BaseOverlay {
             m_nTimer--;
         } else if(m_nTimer > 0) {
             
-            s_newPosition = Vector3.MoveTowards(ScoreText.transform.position, s_bFlipped ? s_positionFlipped : s_positionNotFlipped, s_nMotionStep);
+            s_newPosition = Vector3.MoveTowards(ScoreText.transform.position, s_bFlipped ? s_positionFlipped : s_positionNotFlipped, s_fMotionStep);
 
             m_nTimer--;
         }
@@ -351,7 +351,7 @@ public class ScoreOverlay : BaseOverlay {
 
         if(offset > 0) {
             m_nTimer = 0;
-            ScoreText.text = m_nTrackingScore < 0 ? string.Empty : m_nTrackingScore.ToString() + string.Empty;
+            ScoreText.text = m_nTrackingScore < 0 ? string.Empty : m_nTrackingScore.ToString();
         }
         
         s_newPosition = s_bFlipped ? s_positionFlipped : s_positionNotFlipped;
@@ -402,7 +402,7 @@ public class ScoreOverlay : BaseOverlay {
         }
 
         if(Social.localUser.authenticated) {
-            Social.ReportScore(MainLogic.CurrentState == MainLogic.GameState.MultiPlayer ? PlayerPrefs.GetInt("WINS") : UserManager.LastScore, MainLogic.CurrentState == MainLogic.GameState.MultiPlayer ? "YOUR_MULTIPLAYER_LEADERBOARD_ID" : "YOUR_SINGLEPLAYER_LEADERBOARD_ID", null);
+            Social.ReportScore(MainLogic.CurrentState == MainLogic.GameState.MultiPlayer ? PlayerPrefs.GetInt("WINS") : UserManager.LastScore, MainLogic.CurrentState == MainLogic.GameState.MultiPlayer ? ConstantManager.LEADERBOARD_MULTIPLAYER_ID : ConstantManager.LEADERBOARD_SINGLEPLAYER_ID, null);
         }
         ConnectionManager.GetInstance().GetFile(ConstantManager.LEADERBOARD_PUBLISH_PATH + "?id=" + WWW.EscapeURL(PlayerPrefs.GetString("UNIQUE_ID")) + "&name=" + WWW.EscapeURL(PlayerPrefs.GetString("ONLINE_NAME")) +
             "&score=" + (MainLogic.CurrentState == MainLogic.GameState.MultiPlayer ? PlayerPrefs.GetInt("WINS") : UserManager.LastScore) + "&multiplayer=" + (MainLogic.CurrentState == MainLogic.GameState.MultiPlayer ? 1 : 0));
@@ -461,12 +461,11 @@ public class ScoreOverlay : BaseOverlay {
                 float yOff = 0f;
                 
                 Texture2D texture = SkinManager.GetTexture("flag_" + content);
-                Sprite sprite;
                 
                 if(texture != null) {
                     GameObject flag = new GameObject("flag_" + content);
                     SpriteRenderer renderer = flag.AddComponent<SpriteRenderer>();
-                    renderer.sprite = sprite = texture.ToSprite();
+                    renderer.sprite = texture.ToSprite();
                     renderer.color = new Color(1,1,1,0);
                     
                     renderer.sortingOrder = ScoreBackground.sortingOrder + 1;
