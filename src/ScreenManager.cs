@@ -168,9 +168,9 @@ public class ScreenManager : MonoBehaviour {
 			
 		try {
 			do {
-				int nCount = m_arrScreenList.Count - 1;
-				lastName = m_arrScreenList[nCount];
-				m_arrScreenList.RemoveAt(nCount);
+				int nLastIndex = m_arrScreenList.Count - 1;
+				lastName = m_arrScreenList[nLastIndex];
+				m_arrScreenList.RemoveAt(nLastIndex);
 			} while (lastName.Equals(m_currentScreen.GetName()));
 		} catch {}
 			
@@ -359,15 +359,15 @@ public class ScreenManager : MonoBehaviour {
 				}
 				
 				
-				Vector2 touchInformation = ti.CurrentPosition - ti.InitialPosition;
-				if(Mathf.Abs(touchInformation.x) > Mathf.Abs(touchInformation.y))
+				Vector2 swipeDelta = ti.CurrentPosition - ti.InitialPosition;
+				if(Mathf.Abs(swipeDelta.x) > Mathf.Abs(swipeDelta.y))
 				{
-					m_currentScreen.HandleSwipe(touchInformation.x > 0 ? SwipeDirection.Right : SwipeDirection.Left);
+					m_currentScreen.HandleSwipe(swipeDelta.x > 0 ? SwipeDirection.Right : SwipeDirection.Left);
 				}
 				else
 				{
 
-					m_currentScreen.HandleSwipe(touchInformation.y > 0 ? SwipeDirection.Up : SwipeDirection.Down);
+					m_currentScreen.HandleSwipe(swipeDelta.y > 0 ? SwipeDirection.Up : SwipeDirection.Down);
 				}
 				ti.Used = true;
 			}
@@ -392,8 +392,6 @@ public class ScreenManager : MonoBehaviour {
 	public void LoadBackground() {
 		if(m_currentScreen == null)
 			return;
-		
-		bool bInGame = m_currentScreen != null && m_currentScreen.InGame();
 		
 		Sprite toLoad = null;
 		if(SkinManager.HasTexture("background"))
