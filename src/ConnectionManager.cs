@@ -39,13 +39,11 @@ public class ConnectionManager : MonoBehaviour {
 			return;
 		}
 
-		int nCursor = 0;
-
 		List<ConnectionData> arrToRemove = new List<ConnectionData>();
 
-		foreach (ConnectionData arrConnection in m_arrConnections) {
-			if ((DateTime.Now - arrConnection.Started).TotalSeconds > arrConnection.Timeout) {
-				arrToRemove.Add(arrConnection);
+		foreach (ConnectionData connection in m_arrConnections) {
+			if ((DateTime.Now - connection.Started).TotalSeconds > connection.Timeout) {
+				arrToRemove.Add(connection);
 			}
 		}
 		foreach (ConnectionData removeData in arrToRemove) {
@@ -230,11 +228,11 @@ public class ConnectionManager : MonoBehaviour {
 		string webPath = serverPath + "/" + fileName + extension;
 		string docPath = Application.persistentDataPath + "/Resources/" + folder + fileName + extension;
 
-			Texture2D resRequest = Resources.Load<Texture2D>(localPath);
+			Texture2D texture = Resources.Load<Texture2D>(localPath);
 
-			if (resRequest != null) {
+			if (texture != null) {
 				data.Url = localPath;
-				data.Finished(resRequest);
+				data.Finished(texture);
 				yield break;
 			}
 
@@ -261,10 +259,10 @@ public class ConnectionManager : MonoBehaviour {
 		}
 		File.WriteAllBytes(docPath, webRequest.bytes);
 
-			resRequest = webRequest.texture;
+			texture = webRequest.texture;
 
-		if (resRequest != null) {
-			data.Finished(resRequest);
+		if (texture != null) {
+			data.Finished(texture);
 		} else {
 			data.Finished(null);
 		}
@@ -278,7 +276,7 @@ public class ConnectionManager : MonoBehaviour {
 		Add(data);
 		string localPath = fileName;
 		string webPath = serverPath + "/" + fileName + extension;
-		string resRequest = null;
+		string text = null;
 		string docPath = Application.persistentDataPath + "/Resources/" + folder + fileName + extension;
 
 		data.Url = webPath;
@@ -287,17 +285,17 @@ public class ConnectionManager : MonoBehaviour {
 		yield return webRequest;
 		if (webRequest.error != string.Empty && webRequest.error != null) {
 
-			resRequest = null;
+			text = null;
 
 			try {
-				resRequest = ((TextAsset)Resources.Load(localPath, typeof(TextAsset))).text;
+				text = ((TextAsset)Resources.Load(localPath, typeof(TextAsset))).text;
 			} catch {
 
 			}
 
-			if (resRequest != null) {
+			if (text != null) {
 				data.Url = localPath;
-				data.Finished(resRequest);
+				data.Finished(text);
 				yield break;
 			}
 
@@ -322,10 +320,10 @@ public class ConnectionManager : MonoBehaviour {
 		}
 		File.WriteAllBytes(docPath, webRequest.bytes);
 
-		resRequest = webRequest.text;
+		text = webRequest.text;
 
-		if (resRequest != null) {
-			data.Finished(resRequest);
+		if (text != null) {
+			data.Finished(text);
 		} else {
 			data.Finished(null);
 		}
