@@ -84,8 +84,6 @@ public class AchievementCarousel : BaseCarousel {
 				|| (!data.Completed && !ShowNotCompletedAchievements))
 				continue;
 			
-			bool bFacebook = data.Target.StartsWith("FB");
-			bool bGooglePlus = data.Target.StartsWith("G+");
 			bool bGameCenter = data.Target.StartsWith("GC");
 
 			if(!bGameCenter)
@@ -113,10 +111,10 @@ public class AchievementCarousel : BaseCarousel {
 			|| m_LeaderboardStyleInactive == null)
 		{
 			m_LeaderboardStyle = GUI.skin.GetStyle("LeaderboardStyle");
-			m_LeaderboardStyle.fontSize = (int)((Screen.width * 12) / 480);
+			m_LeaderboardStyle.fontSize = (Screen.width * 12) / 480;
 			
 			m_LeaderboardStyleInactive = GUI.skin.GetStyle("LeaderboardStyleInactive");
-			m_LeaderboardStyleInactive.fontSize = (int)((Screen.width * 12) / 480);
+			m_LeaderboardStyleInactive.fontSize = (Screen.width * 12) / 480;
 		}
 		
 		bool bAll = ShowCompletedAchievements && ShowNotCompletedAchievements;

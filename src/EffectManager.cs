@@ -41,9 +41,7 @@ public class EffectManager : MonoBehaviour {
 		}
 
 		GameObject effectGO = Instantiate(m_arrEffects[name], position, Quaternion.identity) as GameObject;
-		ParticleSystem system = effectGO.GetComponent<ParticleSystem>();
-
-		return system;
+		return effectGO.GetComponent<ParticleSystem>();
 	}
 	
 }
