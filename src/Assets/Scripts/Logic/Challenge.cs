@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using PowerupExpansion;
 
 public class Challenge
 {
