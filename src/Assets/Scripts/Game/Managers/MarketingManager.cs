@@ -119,7 +119,7 @@ public class MarketingManager : MonoBehaviour, ISingletonManager
 		if(SkinManager.HasFeature("ADMOB"))
 		{
 			this.m_strAdmobid = SkinManager.GetVar("AdmobId") ?? "YOUR_ADMOB_ID";
-			this.m_admob = new AndroidJavaObject("com.example.googleplayplugin.playads",(string)this.m_strAdmobid);
+			this.m_admob = new AndroidJavaObject("com.example.googleplayplugin.playads",this.m_strAdmobid);
 		}
    
 		if(SkinManager.HasFeature("ADBUDDIZ"))
@@ -162,12 +162,12 @@ public class MarketingManager : MonoBehaviour, ISingletonManager
 			AdSdk.setTimeChestAnimation(true);
 			
 			string appId 		= SkinManager.GetVar("9AppId");
-			string publicKey 	= SkinManager.GetVar("9AppPrivate");
-			string privateKey 	= SkinManager.GetVar("9AppPublic");
+			string privateKey 	= SkinManager.GetVar("9AppPrivate");
+			string publicKey 	= SkinManager.GetVar("9AppPublic");
 			Dictionary<string, string> config = new Dictionary<string, string>(){
 				{SDKUnityProtocolKeys.APP_ID, appId},
-				{SDKUnityProtocolKeys.PRI_KEY, publicKey},
-				{SDKUnityProtocolKeys.PUB_KEY, privateKey},
+				{SDKUnityProtocolKeys.PRI_KEY, privateKey},
+				{SDKUnityProtocolKeys.PUB_KEY, publicKey},
 			};
 			string strConfig = MiniJSON.Json.Serialize(config);
 			SDKUnityCore.init(strConfig);
@@ -612,7 +612,7 @@ public class MarketingManager : MonoBehaviour, ISingletonManager
 			this.m_nMarketingCounter = 0;
 			try
 			{
-				MarketingType type = (MarketingType)(int) Enum.Parse(typeof(MarketingType), ConstantManager.MARKETING_TYPE);
+				MarketingType type = (MarketingType)Enum.Parse(typeof(MarketingType), ConstantManager.MARKETING_TYPE);
 
 				TriggerMarketingAction(type);
 			}
@@ -651,7 +651,7 @@ public class MarketingManager : MonoBehaviour, ISingletonManager
 		switch(action)
 		{
 			case MarketingType.Random:
-				int randType = UnityEngine.Random.Range((int)-2, 4);
+				int randType = UnityEngine.Random.Range((int)MarketingType.None, (int)MarketingType.MaxEnum);
 				this.m_fMarketingTimer = 0.0f;
 				TriggerMarketingAction((MarketingType)randType);
 				return;
