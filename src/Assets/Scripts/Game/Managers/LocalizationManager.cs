@@ -49,33 +49,33 @@ public class LocalizationManager : MonoBehaviour
 		TextAsset textAsset = (TextAsset)Resources.Load("locale", typeof(TextAsset));
 		XmlDocument xmlDocument = new XmlDocument();
 		xmlDocument.LoadXml(textAsset.text);
-		foreach (XmlNode item_r in xmlDocument.ChildNodes[0].ChildNodes)
+		foreach (XmlNode node in xmlDocument.ChildNodes[0].ChildNodes)
 		{
-			if (item_r.NodeType == XmlNodeType.Element)
+			if (node.NodeType == XmlNodeType.Element)
 			{
-				string item;
+				string id;
 				string value;
-				if (!(item_r.Name == "element"))
+				if (!(node.Name == "element"))
 				{
-					item = string.Empty;
+					id = string.Empty;
 					value = string.Empty;
 				}
 				else
 				{
-					item = item_r.Attributes["id"].Value;
+					id = node.Attributes["id"].Value;
 					value = string.Empty;
-					foreach (XmlNode local in item_r.ChildNodes)
+					foreach (XmlNode translation in node.ChildNodes)
 					{
-						if (local.Name == this.m_strCurrentLanguage)
+						if (translation.Name == this.m_strCurrentLanguage)
 						{
-							value = local.InnerText;
+							value = translation.InnerText;
 							value = value.Replace("\\n", "\n");
 						}
 					}
 				}
-				if (!this.m_arrTexts.ContainsKey(item))
+				if (!this.m_arrTexts.ContainsKey(id))
 				{
-					this.m_arrTexts.Add(item, value);
+					this.m_arrTexts.Add(id, value);
 				}
 			}
 		}
