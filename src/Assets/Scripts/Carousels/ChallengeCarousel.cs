@@ -15,8 +15,7 @@ public class ChallengeCarousel : BaseCarousel
 
     public void Start()
     {
-        var obj = ChallengeManager.GetInstance().GetChallenges().Values;
-        foreach (Challenge challenge in obj)
+        foreach (Challenge challenge in ChallengeManager.GetInstance().GetChallenges().Values)
         {
             if (SelectedId == challenge.Id)
             {

@@ -38,7 +38,7 @@ public class ChallengeCarouselItem : CarouselItem
     SpriteRenderer m_buttonRenderer;
 
     bool m_bDescriptionSelect = true;
-    float m_nAlpha = 1f;
+    float m_fAlpha = 1f;
     int m_nCounter = s_nPauseDuration;
     public override void Init(object data)
     {
@@ -55,7 +55,6 @@ public class ChallengeCarouselItem : CarouselItem
         this.SecondsNumber.text = string.Empty + challenge.TimeTarget + "s";
         this.DifficultyText.text = ((string)s_arrDifficultySettings[0][challenge.Difficulty]).L();
         this.DifficultyText.fontSize = (int)s_arrDifficultySettings[1][challenge.Difficulty];
-        TextMesh circleStyleText = this.CirclesNumber;
         Color tempColor = new Color(1f, 1f, 1f, 0f);
         this.RewardCoinIcon.GetComponent<SpriteRenderer>().color = tempColor;
         this.Difficulty.GetComponent<SpriteRenderer>().color = tempColor;
@@ -65,12 +64,11 @@ public class ChallengeCarouselItem : CarouselItem
         this.RewardText.color = tempColor;
         this.DifficultyText.color = tempColor;
         this.SecondsNumber.color = tempColor;
-        circleStyleText.color = tempColor;
+        this.CirclesNumber.color = tempColor;
 
-        TextMesh rewardStyleText = this.RewardCoinsText;
         tempColor = Color.white;
         RewardCoinIcon.GetComponent<SpriteRenderer>().color = tempColor;
-        rewardStyleText.color = tempColor;
+        RewardCoinsText.color = tempColor;
         RewardCoinsText.text = (challenge.Completed ? challenge.CompletedReward : challenge.Reward).ToString();
 
         this.RewardText.text = "TXT_REWARD".L();
@@ -115,10 +113,9 @@ public class ChallengeCarouselItem : CarouselItem
             }
             else
             {
-                var r = this.Button.GetComponent<SpriteRenderer>();
                 tempColor = SkinManager.GetColor("ui", 1);
                 Ribbon.GetComponent<SpriteRenderer>().color = tempColor;
-                r.color = tempColor;
+                this.Button.GetComponent<SpriteRenderer>().color = tempColor;
             }
             this.RewardText.gameObject.SetActive(true);
             this.RewardCoinsText.gameObject.SetActive(true);
@@ -130,12 +127,11 @@ public class ChallengeCarouselItem : CarouselItem
         }
         if (!challenge.Bought)
         {
-            var ribRend = this.Ribbon.GetComponent<SpriteRenderer>();
             tempColor = ConstantManager.BK_COLORS[0];
             this.LockRibbon2.GetComponent<SpriteRenderer>().color = tempColor;
             this.LockRibbon1.GetComponent<SpriteRenderer>().color = tempColor;
             this.LockIcon.GetComponent<SpriteRenderer>().color = tempColor;
-            ribRend.color = tempColor;
+            this.Ribbon.GetComponent<SpriteRenderer>().color = tempColor;
         }
 		m_challengeData = (Challenge)m_objData;
         Text.transform.parent = null;
@@ -202,15 +198,15 @@ public class ChallengeCarouselItem : CarouselItem
             m_nCounter--;
             return;
         }
-        m_nAlpha -= 0.05f;
-        if (m_nAlpha < -1f)
+        m_fAlpha -= 0.05f;
+        if (m_fAlpha < -1f)
         {
-            m_nAlpha = 1f;
+            m_fAlpha = 1f;
             m_bDescriptionSelect = !m_bDescriptionSelect;
             m_nCounter = s_nPauseDuration;
         }
-        float description = m_bDescriptionSelect == m_nAlpha > 0 ? Mathf.Abs(m_nAlpha) : 0f;
-        float attributes = m_bDescriptionSelect == m_nAlpha > 0 ? 0f : Mathf.Abs(m_nAlpha);
+        float description = m_bDescriptionSelect == m_fAlpha > 0 ? Mathf.Abs(m_fAlpha) : 0f;
+        float attributes = m_bDescriptionSelect == m_fAlpha > 0 ? 0f : Mathf.Abs(m_fAlpha);
         Description.color = new Color(Description.color.r, Description.color.g, Description.color.b, description);
         foreach (TextMesh text in new TextMesh[] { CirclesNumber, SecondsNumber, DifficultyText, RewardText })
         {

@@ -46,8 +46,7 @@ public class CharacterCarousel : BaseCarousel {
             }
         }
 
-        List<Sprite> list = SkinManager.GetAllSprites("avatar");
-        foreach (Sprite sprite in list)
+        foreach (Sprite sprite in SkinManager.GetAllSprites("avatar"))
         {
             sprite.name = "avatar" + i++;
             AddItem(sprite.name, new CharacterCarouselItem.CharacterData(sprite, false));

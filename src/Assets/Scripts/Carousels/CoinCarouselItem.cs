@@ -53,9 +53,9 @@ public class CoinCarouselItem : CarouselItem {
                 Description.text = m_offer.Label;
                 Description.text = SplitLine(Description.text, DESCRIPTION_LENGTH_THRESHOLD);
                 WhatUserPays.text = m_offer.Price;
-                string[] v = new string[PurchaseManager.OFFER_SPRITES.Keys.Count];
-                PurchaseManager.OFFER_SPRITES.Keys.CopyTo(v, 0);
-                this.OfferIcon.GetComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>(PurchaseManager.OFFER_SPRITES[v[m_offer.Index]]);
+                string[] skus = new string[PurchaseManager.OFFER_SPRITES.Keys.Count];
+                PurchaseManager.OFFER_SPRITES.Keys.CopyTo(skus, 0);
+                this.OfferIcon.GetComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>(PurchaseManager.OFFER_SPRITES[skus[m_offer.Index]]);
                 break;
             case PurchaseType.COIN_PURCHASE:
                 Title.text = m_offer.Title;
