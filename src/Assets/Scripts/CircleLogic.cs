@@ -30,10 +30,10 @@ public class CircleLogic : MonoBehaviour {
 	bool m_bHalo;
 	bool m_bHalfHalo;
 	bool m_bFlipped;
-	float m_fInc = .003f;
-	float m_fScale = .95f;
+	float m_fInc = ConstantManager.CIRCLE_SCALE_INC;
+	float m_fScale = ConstantManager.CIRCLE_MIN_SCALE;
 	float m_fArrowScale = 2.05f;
-	float m_fArrowInc = .05f;
+	float m_fArrowInc = ConstantManager.CIRCLE_ARROW_SCALE_INC;
 	ItemManager.Item m_currentItem;
 	// List that contains all of the items available for the current stage
 	static List<ItemManager.Item> m_arrItems;
@@ -108,23 +108,23 @@ public class CircleLogic : MonoBehaviour {
 		SetFlipped(m_bFlipped);
 		m_objLeft.gameObject.SetActive(true);
 		m_objRight.gameObject.SetActive(true);
-		m_fScale = .95f;
+		m_fScale = ConstantManager.CIRCLE_MIN_SCALE;
 		transform.localScale = Vector3.one * m_fScale;
-		SpriteRenderer haloRight = m_objLeft.GetRenderer("HalfHalo");						
+		SpriteRenderer halfHaloLeft = m_objLeft.GetRenderer("HalfHalo");						
 		Color colorHalo = Camera.main.backgroundColor;
 		m_objRight.GetRenderer("HalfHalo").color = colorHalo;
-		haloRight.color = colorHalo;
+		halfHaloLeft.color = colorHalo;
 	  
 
-		Transform tranformHaloRight = m_objLeft.Get("Halo").transform;
+		Transform transformHaloLeft = m_objLeft.Get("Halo").transform;
 		Vector3 halo = Vector3.one * 2.1f;
 		m_objRight.Get("Halo").transform.localScale = halo;
-		tranformHaloRight.localScale = halo;
+		transformHaloLeft.localScale = halo;
 		
-		Transform tranformHalfHaloRight = m_objLeft.Get("HalfHalo").transform;
+		Transform transformHalfHaloLeft = m_objLeft.Get("HalfHalo").transform;
 		 halo = Vector3.one * 2.1f;
 		m_objRight.Get("HalfHalo").transform.localScale = halo;
-		tranformHalfHaloRight.localScale = halo;
+		transformHalfHaloLeft.localScale = halo;
 
 
 		SpriteRenderer haloLeft = m_objLeft.GetRenderer("Halo");
@@ -188,10 +188,10 @@ public class CircleLogic : MonoBehaviour {
 		}
 		if(m_bHalfHalo==true)
 		{
-	    	SpriteRenderer haloRight = m_objLeft.GetRenderer("HalfHalo");						
+	    	SpriteRenderer halfHaloLeft = m_objLeft.GetRenderer("HalfHalo");						
 	    	Color colorHalo = Camera.main.backgroundColor;
 	    	m_objRight.GetRenderer("HalfHalo").color = colorHalo;
-	    	haloRight.color = colorHalo;
+	    	halfHaloLeft.color = colorHalo;
 	  	}
 		if(m_bMagnet) {
 			Magnet.SetActive(!m_bWildcard);
@@ -212,28 +212,28 @@ public class CircleLogic : MonoBehaviour {
 			Wildcard.transform.localScale = new Vector3(scale, scale, 1);
 			Wildcard.transform.position = new Vector3(Wildcard.transform.position.x, Wildcard.transform.position.y, 1);
 			Timer.text = string.Empty + m_nWildcardTimer / 60 + ":" + m_nWildcardTimer % 60;
-			SpriteRenderer haloLeft = m_objLeft.GetRenderer("Main");
+			SpriteRenderer mainLeft = m_objLeft.GetRenderer("Main");
 			Color color = Camera.main.backgroundColor;
 			m_objRight.GetRenderer("Main").color = color;
-			haloLeft.color = color;		
+			mainLeft.color = color;		
 			Wildcard.transform.Rotate(new Vector3(0, 0, ConstantManager.WILDCARD_ROTATION_SPEED));
 		}
 		if(m_bGrowing) {
 			m_fScale += m_fInc * 2 * Mathf.Clamp01(Time.smoothDeltaTime * (60f / Time.timeScale));
-			if(m_fScale > 1.05f) {
+			if(m_fScale > ConstantManager.CIRCLE_MAX_SCALE) {
 				m_fInc = -m_fInc; 
-				m_fScale = 1.05f;
+				m_fScale = ConstantManager.CIRCLE_MAX_SCALE;
 			}
-			if(m_fScale <= .95f) {
+			if(m_fScale <= ConstantManager.CIRCLE_MIN_SCALE) {
 				m_bGrowing = false;
 				m_fInc = -m_fInc; 
-				m_fScale = .95f;
+				m_fScale = ConstantManager.CIRCLE_MIN_SCALE;
 			}
 			transform.localScale = Vector3.one * m_fScale;
 		} else if(m_bGrowToMax && !m_bGrowingPaused) {
 			m_fScale += m_fInc * 2 * Mathf.Clamp01(Time.smoothDeltaTime * (60f / Time.timeScale));
-			if(m_fScale >= 1.05f) {
-				m_fScale = 1.05f;
+			if(m_fScale >= ConstantManager.CIRCLE_MAX_SCALE) {
+				m_fScale = ConstantManager.CIRCLE_MAX_SCALE;
 				m_bGrowToMax = false;
 			}
 			transform.localScale = Vector3.one * m_fScale;
@@ -242,7 +242,7 @@ public class CircleLogic : MonoBehaviour {
 		if(m_bArrow && UserManager.ColorblindMode) {
 			Arrow.transform.localScale = Vector3.one * m_fArrowScale;
 			m_fArrowScale += m_fArrowInc;				
-			if(m_fArrowScale > 2.2f || m_fArrowScale < 1.9f) {
+			if(m_fArrowScale > ConstantManager.CIRCLE_ARROW_MAX_SCALE || m_fArrowScale < ConstantManager.CIRCLE_ARROW_MIN_SCALE) {
 				m_fArrowInc = -m_fArrowInc;
 				m_fArrowScale += m_fArrowInc * 2;
 				
@@ -264,12 +264,12 @@ public class CircleLogic : MonoBehaviour {
 		Wildcard.GetComponent<SpriteRenderer>().enabled = wildcard;
 		Timer.GetComponent<MeshRenderer>().enabled =  (false);
 		if(wildcard) {
-			m_nWildcardTimer = 100; 
+			m_nWildcardTimer = ConstantManager.CIRCLE_WILDCARD_TIMER; 
 			if(m_objLeft != null && m_objRight != null) {
-				SpriteRenderer haloLeft = m_objLeft.GetRenderer("Main");						
+				SpriteRenderer mainLeft = m_objLeft.GetRenderer("Main");						
 				Color color = Camera.main.backgroundColor;
 				m_objRight.GetRenderer("Main").color = color;
-				haloLeft.color = color;
+				mainLeft.color = color;
 		  	}
 		} else {
 			SetColor(ColorIndex);
@@ -290,7 +290,7 @@ public class CircleLogic : MonoBehaviour {
 	
 	// Make the circle grow from a tiny scale to max (usually 1.05)
 	public void GrowToMax() {
-		m_fScale = .02f;		
+		m_fScale = ConstantManager.CIRCLE_TINY_SCALE;		
 		transform.localScale = Vector3.one * m_fScale;
 		m_bGrowToMax = true;
 	}
