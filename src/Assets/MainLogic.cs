@@ -53,7 +53,7 @@ public class MainLogic : BaseScreen
     private string[] m_arrPresetColors;
     private int m_nPresetColorIndex;
     private PowerupManager.PowerupType[] m_arrPowerupExceptionList = new PowerupManager.PowerupType[] { };
-    private int m_nMainInitialCircles = 1;
+    private int m_nMainInitialCircles = ConstantManager.MAIN_INITIAL_CIRCLES;
     private float m_fSlowDown = 1f;
     private GameState m_gameState;
     private bool m_bAnimatingOut;
@@ -118,14 +118,14 @@ public class MainLogic : BaseScreen
         m_arrAvailableCircles = new List<GameObject>();
         s_fSpawnDirection = 1f;
         s_vecOriginalPosition.x = DefaultState == GameState.MultiPlayer ? 0f : -1.4f;
-        Vector3 objectPosition = new Vector3(DefaultState == GameState.MultiPlayer ? 3f : 1.4f, s_fSpawnDirection * -2.2f, 0.1f);
+        Vector3 objectPosition = new Vector3(DefaultState == GameState.MultiPlayer ? ConstantManager.MAIN_MP_CENTER_MAX_X : ConstantManager.MAIN_CENTER_MAX_X, s_fSpawnDirection * ConstantManager.MAIN_CIRCLE_Y_POS, ConstantManager.MAIN_CIRCLE_Z_POS);
         MainCircle.transform.position = new Vector3(4.2f, objectPosition.y, objectPosition.z);
         AnimationManager.GetInstance().StartAnimation(MainCircle, objectPosition, 40f);
         MainCircle.GetComponent<SpriteRenderer>().sortingOrder = 20;
         MainCircle.GetComponent<CircleLogic>().Init();
         MainCircle.GetComponent<CircleLogic>().SetColor(UserManager.Avatar); 
         MainCircle.GetComponent<CircleLogic>().SetDescription(FB.IsLoggedIn ? FacebookManager.GetInstance().UserName.Split(' ', '\n')[0] : "You");
-        OpponentCircle.transform.position = new Vector3(-3f, s_fSpawnDirection * -2.2f, 0.1f);
+        OpponentCircle.transform.position = new Vector3(ConstantManager.MAIN_CENTER_MIN_X, s_fSpawnDirection * ConstantManager.MAIN_CIRCLE_Y_POS, ConstantManager.MAIN_CIRCLE_Z_POS);
         OpponentCircle.SetActive(DefaultState == GameState.MultiPlayer);
         foreach (GameObject circle in m_arrCircles)
         {
@@ -412,10 +412,10 @@ public class MainLogic : BaseScreen
     {
         if (m_bSwitchingLives)
         {
-            var newPosition = new Vector3(-s_vecOriginalPosition.x, -2.2f, 0.1f);
+            var newPosition = new Vector3(-s_vecOriginalPosition.x, ConstantManager.MAIN_CIRCLE_Y_POS, ConstantManager.MAIN_CIRCLE_Z_POS);
             var newScale = Vector3.one * 0.95f;
 
-            if (Vector3.Distance(MainCircle.transform.position, newPosition) > 0.0001f)
+            if (Vector3.Distance(MainCircle.transform.position, newPosition) > ConstantManager.MAIN_DISTANCE_EPS)
             {
                 MainCircle.transform.position = Vector3.MoveTowards(MainCircle.transform.position, newPosition, ConstantManager.MAIN_ANIM_SPEED * Time.deltaTime * 0.3f);
                 MainCircle.transform.localScale = Vector3.MoveTowards(MainCircle.transform.localScale, newScale, ConstantManager.MAIN_ANIM_SPEED * Time.deltaTime * 0.3f);
@@ -438,7 +438,7 @@ public class MainLogic : BaseScreen
         int nIndex = 0;
         foreach (var circle in m_arrLives)
         {                
-            circle.transform.localScale = MainCircle.transform.localScale * (1f - (nIndex + 1) * 0.1f);
+            circle.transform.localScale = MainCircle.transform.localScale * (1f - (nIndex + 1) * ConstantManager.MAIN_LIFE_SCALE_OFFSET);
             circle.transform.position = MainCircle.transform.position + ConstantManager.MAIN_LIFE_OFFSET * (nIndex += 1);
             circle.SendMessage("SetHalfHalo", true);
             circle.SendMessage("SetColor", UserManager.Avatar);
@@ -486,7 +486,7 @@ public class MainLogic : BaseScreen
             var newPosition = new Vector3((m_bReverse || circleLogic.Marked ? m_bSwipeRight ? -5f : 5f : MainCircle.transform.position.x), MainCircle.transform.position.y);            
             var difference = Vector3.Distance(circle.transform.position, newPosition);
 
-            if (difference > 0.0001f)
+            if (difference > ConstantManager.MAIN_DISTANCE_EPS)
             {
                 circle.transform.position = Vector3.MoveTowards(circle.transform.position, newPosition, Time.deltaTime * ConstantManager.MAIN_ANIM_SPEED * (m_bDying ? 0.1f : 1f));
                 circle.transform.Rotate(new Vector3(0, 0, 5 * (Flipped ? 1 : -1)));
@@ -640,7 +640,7 @@ public class MainLogic : BaseScreen
                     }
                 }
 
-                if (((!m_bRewind && (circle.transform.position.y < -6.5f)) || (m_bRewind && circle.transform.position.y > 6.5f )))                
+                if (((!m_bRewind && (circle.transform.position.y < ConstantManager.MAIN_MIN_Y)) || (m_bRewind && circle.transform.position.y > ConstantManager.MAIN_MAX_Y )))                
                 {
                     arrToRemove.Add(circle);
                 }
@@ -857,7 +857,7 @@ public class MainLogic : BaseScreen
         }
         
         var logic = obj.GetComponent<CircleLogic>();
-        var mainLogic = logic != null ? logic.Marked : false;
+        var marked = logic != null ? logic.Marked : false;
         var brokenCircle = logic != null ? logic.IsBroken() : true;
         var balancedCircle = logic != null ? logic.IsRight() : true;
 
@@ -866,9 +866,9 @@ public class MainLogic : BaseScreen
             var newObj = Instantiate(CircleTemplate, obj.transform.position, Quaternion.identity) as GameObject;
             var newLogic = newObj.GetComponent<CircleLogic>();            
             newLogic.SetColor(logic.ColorIndex);
-            newLogic.Marked = mainLogic;
-            newLogic.SetBroken(mainLogic);
-            logic.SetBroken(!mainLogic);
+            newLogic.Marked = marked;
+            newLogic.SetBroken(marked);
+            logic.SetBroken(!marked);
             logic.Marked = false;
             m_arrAnimatingCircles.Add(newObj);
         }
@@ -1239,11 +1239,11 @@ public class MainLogic : BaseScreen
         m_bSwipeRight = !m_bSwipeRight;
         Flipped = !m_bSwipeRight;
         s_vecOriginalPosition.x = -s_vecOriginalPosition.x;        
-        MainCircle.transform.position = new Vector3(-s_vecOriginalPosition.x, -2.2f, 0.1f);
-        OpponentCircle.transform.position = new Vector3(s_vecOriginalPosition.x, -2.2f, 0.1f);
+        MainCircle.transform.position = new Vector3(-s_vecOriginalPosition.x, ConstantManager.MAIN_CIRCLE_Y_POS, ConstantManager.MAIN_CIRCLE_Z_POS);
+        OpponentCircle.transform.position = new Vector3(s_vecOriginalPosition.x, ConstantManager.MAIN_CIRCLE_Y_POS, ConstantManager.MAIN_CIRCLE_Z_POS);
         if (m_objGrowingCircle != null)
         {
-            m_objGrowingCircle.transform.position = new Vector3(-s_vecOriginalPosition.x, -2.2f, 0f);
+            m_objGrowingCircle.transform.position = new Vector3(-s_vecOriginalPosition.x, ConstantManager.MAIN_CIRCLE_Y_POS, 0f);
         }
         foreach (var circle in m_arrCircles)
         {
