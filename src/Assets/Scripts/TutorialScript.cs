@@ -31,7 +31,7 @@ public class TutorialScript : MonoBehaviour
         public GameObject Finger;
         public GameObject Key;
 
-        private Vector3 m_vecSpeed = new Vector3(0.07f, 0.0f);
+        private Vector3 m_vecSpeed = new Vector3(ConstantManager.FINGER_X_SPEED, 0.0f);
 
         public bool SimpleMode = true;
 
@@ -509,9 +509,9 @@ default:
                 var alpha = m_fAlpha * Time.smoothDeltaTime * 60.0f / (m_bFrozen ? FREEZE_FACTOR : 1.0f);
 
                 Finger.transform.position += m_vecSpeed * (m_bFlipped ? -1 : 1);
-                if (!m_bFlipped && Finger.transform.position.x > 2.0f || m_bFlipped && Finger.transform.position.x < -2.0f)
+                if (!m_bFlipped && Finger.transform.position.x > ConstantManager.FINGER_MAX_X || m_bFlipped && Finger.transform.position.x < ConstantManager.FINGER_MIN_X)
                 {
-                        Finger.transform.position = new Vector3(m_bFlipped ? 2.0f : -2.0f, Finger.transform.position.y);
+                        Finger.transform.position = new Vector3(m_bFlipped ? ConstantManager.FINGER_MAX_X : ConstantManager.FINGER_MIN_X, Finger.transform.position.y);
                 }
 
                 if (m_bMoveTextUp && m_bFullscreenText)
