@@ -132,7 +132,7 @@ public class PopupManager : MonoBehaviour
 	private static bool s_bShowLabelCoinIcon;
 	private static bool s_bShowButtonCoinIcon;
 	private static bool s_bAdjustPriceSize;
-    private static int m_sDefaultIndex = 0;
+    private static int s_nDefaultIndex = 0;
 
 	private static float s_fIntroTimer;
 	private static float s_fOutroTimer;
@@ -307,11 +307,11 @@ public class PopupManager : MonoBehaviour
 			}
 			if( Input.GetKeyDown( KeyCode.Y ) || Input.GetKeyDown( KeyCode.Return ) )
 			{
-				Execute(m_sDefaultIndex);
+				Execute(s_nDefaultIndex);
 			}
 			if( Input.GetKeyDown( KeyCode.N ) )
 			{
-				Execute(1-m_sDefaultIndex);
+				Execute(1-s_nDefaultIndex);
 			}
 		}
 	}
@@ -322,7 +322,7 @@ public class PopupManager : MonoBehaviour
 		{
 			Color fade = Color.clear;
 			Color dimmerColor = new Color(0, 0, 0, 0.75f);
-			GUI.depth = -1000;
+			GUI.depth = (int)ConstantManager.GUIDepth.POPUP;
 			if (s_fIntroTimer > 0)
 			{
 				IntroTween();
@@ -370,13 +370,12 @@ public class PopupManager : MonoBehaviour
 	{
         Util.AnimationFunction func = !animateOut ? Util.EaseInOut : Util.EaseInOut;
 
-        Rect result = new Rect(
+        return new Rect(
             func(ANIMATION_DURATION - timer, rect.xMin, target.xMin - rect.xMin, ANIMATION_DURATION),
             func(ANIMATION_DURATION - timer, rect.yMin, target.yMin - rect.yMin, ANIMATION_DURATION),
             func(ANIMATION_DURATION - timer, rect.width, target.width - rect.width, ANIMATION_DURATION),
             func(ANIMATION_DURATION - timer, rect.height, target.height - rect.height, ANIMATION_DURATION)
             );
-		return result;
 	}
 	private void IntroTween()
 	{
@@ -584,7 +583,7 @@ public class PopupManager : MonoBehaviour
 	}
 	public static void ExecuteDefault()
 	{
-		instance.Execute( m_sDefaultIndex );
+		instance.Execute( s_nDefaultIndex );
 	}
 	private void Execute(int index)
 	{
@@ -851,7 +850,7 @@ public class PopupManager : MonoBehaviour
 		s_bIsHiding = false;
 		s_bShowButtons = true;
 		s_bAssert = false;
-        m_sDefaultIndex = defaultIndex;
+        s_nDefaultIndex = defaultIndex;
 		instance.SetMessage(title, message, buttons, callbacks);
 		s_fIntroTimer = ANIMATION_DURATION;
 		s_fOutroTimer = 0;
@@ -976,7 +975,7 @@ public class PopupManager : MonoBehaviour
 		DiskRight.color = DiskLeft.color = ConstantManager.COLORS[0];
 		DiskRight.angle = 180;
 		DiskLeft.angle = 0;
-		DiskRight.depth = DiskLeft.depth = -1001;
+		DiskRight.depth = DiskLeft.depth = (int)ConstantManager.GUIDepth.POPUP_TIMER;
 		DiskRight.transform.position = s_messageLeftRect.center + new Vector2(s_messageLeftRect.height*0.005f,s_messageLeftRect.height*0.005f);
 		DiskLeft.transform.position = s_messageLeftRect.center + new Vector2(-s_messageLeftRect.height*0.007f,s_messageLeftRect.height*0.007f);
 		DiskLeft.size = DiskRight.size = new Vector2(s_messageLeftRect.width *0.71f,s_messageLeftRect.width *0.71f);
