@@ -89,7 +89,7 @@ public class ChallengeCarouselItem : CarouselItem
         Texture2D diffTexture = DifficultyTextures[challenge.Difficulty];
         if (diffTexture != null)
         {
-            this.Difficulty.GetComponent<SpriteRenderer>().sprite = Texture2DExtension.ToSprite(diffTexture);
+            this.Difficulty.GetComponent<SpriteRenderer>().sprite = diffTexture.ToSprite();
         }
         this.Background.GetComponent<SpriteRenderer>().color = SkinManager.GetColor("ui",0);
         this.Text.color = SkinManager.GetColor("ui",1);
@@ -123,7 +123,7 @@ public class ChallengeCarouselItem : CarouselItem
         }
         if (challenge.Image != null)
         {
-            this.OfferIcon.GetComponent<SpriteRenderer>().sprite = Texture2DExtension.ToSprite(challenge.Image);
+            this.OfferIcon.GetComponent<SpriteRenderer>().sprite = challenge.Image.ToSprite();
         }
         if (!challenge.Bought)
         {

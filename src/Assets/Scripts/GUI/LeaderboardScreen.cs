@@ -119,7 +119,7 @@ public class LeaderboardScreen : BaseScreen
             {
                 own = row;
 
-                data[i].Name = MultiplayerMode ? PlayerPrefs.GetString("ONLINE_NAME") : LocalizationExtension.L("TXT_LD_YOU");
+                data[i].Name = MultiplayerMode ? PlayerPrefs.GetString("ONLINE_NAME") : "TXT_LD_YOU".L();
             }
 
             row.Init(data[i]);
@@ -144,7 +144,7 @@ public class LeaderboardScreen : BaseScreen
         ScoreText.color = NameText.color = ThemeManager.GetInstance().Colors[1];
 
         // Localize
-        ScoreText.text = LocalizationExtension.L(MultiplayerMode ? "TXT_WINS" : "TXT_HIGHSCORE");
+        ScoreText.text = (MultiplayerMode ? "TXT_WINS" : "TXT_HIGHSCORE").L();
     }
 
     public void OnGUI()
@@ -165,7 +165,7 @@ public class LeaderboardScreen : BaseScreen
         GUI.color = new Color(color.r, color.g, color.b, CurrentPeriod != LeaderboardPeriod.Day ? 0.5f : 1.0f);
         GUI.backgroundColor = CurrentPeriod == LeaderboardPeriod.Day ? ThemeManager.GetInstance().Colors[1] : ThemeManager.GetInstance().Colors[2];
 
-        if(GUI.Button(m_dayRect, LocalizationExtension.L("TXT_TODAY"), GUI.skin.GetStyle("LeaderboardStyle")))
+        if(GUI.Button(m_dayRect, "TXT_TODAY".L(), GUI.skin.GetStyle("LeaderboardStyle")))
         {
             CurrentPeriod = LeaderboardPeriod.Day;
             ScreenManager.GetInstance().Go("LeaderboardScreen");
@@ -174,7 +174,7 @@ public class LeaderboardScreen : BaseScreen
         GUI.color = new Color(color.r, color.g, color.b, CurrentPeriod != LeaderboardPeriod.Week ? 0.5f : 1.0f);
         GUI.backgroundColor = CurrentPeriod == LeaderboardPeriod.Week ? ThemeManager.GetInstance().Colors[1] : ThemeManager.GetInstance().Colors[2];
 
-        if (GUI.Button(m_weekRect, LocalizationExtension.L("TXT_WEEK"), GUI.skin.GetStyle("LeaderboardStyle")))
+        if (GUI.Button(m_weekRect, "TXT_WEEK".L(), GUI.skin.GetStyle("LeaderboardStyle")))
         {
             CurrentPeriod = LeaderboardPeriod.Week;
             ScreenManager.GetInstance().Go("LeaderboardScreen");
@@ -183,7 +183,7 @@ public class LeaderboardScreen : BaseScreen
         GUI.color = new Color(color.r, color.g, color.b, CurrentPeriod != LeaderboardPeriod.AllTime ? 0.5f : 1.0f);
         GUI.backgroundColor = CurrentPeriod == LeaderboardPeriod.AllTime ? ThemeManager.GetInstance().Colors[1] : ThemeManager.GetInstance().Colors[2];
 
-        if (GUI.Button(m_allRect, LocalizationExtension.L("TXT_ALLTIME"), GUI.skin.GetStyle("LeaderboardStyle")))
+        if (GUI.Button(m_allRect, "TXT_ALLTIME".L(), GUI.skin.GetStyle("LeaderboardStyle")))
         {
             CurrentPeriod = LeaderboardPeriod.AllTime;
             ScreenManager.GetInstance().Go("LeaderboardScreen");

@@ -87,7 +87,7 @@ public class SoakManager : MonoBehaviour {
 		
 		m_arrScript = new List<string>();
 		
-		TextAsset file = (TextAsset)Resources.Load("soak_menu", typeof(TextAsset));		
+		TextAsset file = (TextAsset)Resources.Load(ConstantManager.SOAK_PATH, typeof(TextAsset));		
 		string[] lines = file.text.Split(new char[]{'\n', '\r'});
 		
 		foreach(string line in lines) {

@@ -71,7 +71,7 @@ public class TauntManager : MonoBehaviour {
 	private void LoadXml()
 	{
 		// LOAD TEXT ASSET //
-		TextAsset asset = (TextAsset)Resources.Load("taunts", typeof(TextAsset));
+		TextAsset asset = (TextAsset)Resources.Load(ConstantManager.TAUNT_PATH, typeof(TextAsset));
 		
 		// LOAD XML //
 		XmlDocument xmlDoc = new XmlDocument();

@@ -57,7 +57,7 @@ public class IntroScreen : BaseScreen
 
 
 
-        Spinner.Init("TXT_INTRO_", 10);
+        Spinner.Init(ConstantManager.INTRO_TEXT_ID, ConstantManager.INTRO_TEXT_NO);
         
         AdBuddizBinding.SetAndroidPublisherKey("YOUR_ADBUDDIZ_PUBLISHER_KEY");
         AdBuddizBinding.CacheAds();

@@ -46,7 +46,7 @@ public class LocalizationManager : MonoBehaviour
 
 	private void LoadXml()
 	{
-		TextAsset textAsset = (TextAsset)Resources.Load("locale", typeof(TextAsset));
+		TextAsset textAsset = (TextAsset)Resources.Load(ConstantManager.LOCALIZATION_PATH, typeof(TextAsset));
 		XmlDocument xmlDocument = new XmlDocument();
 		xmlDocument.LoadXml(textAsset.text);
 		foreach (XmlNode node in xmlDocument.ChildNodes[0].ChildNodes)
