@@ -197,7 +197,7 @@ public class DebugManager : MonoBehaviour {
 			PopupManager.ShowAssert(
 				title,
 				message,
-				new string[]{ LocalizationExtension.NL("BREAK"), LocalizationExtension.NL("COPY&\nCONTINUE") },
+				new string[]{ "BREAK".NL(), "COPY&\nCONTINUE".NL() },
 				new PopupManager.PopupCallback[]{
 					() => {
 						Debug.Break();
@@ -267,7 +267,7 @@ public class DebugManager : MonoBehaviour {
 	}
 
 	string ProcessForScreen(string message) {
-		message = LocalizationExtension.NoReturns(message.Substring(0, Mathf.Min(message.Length, MAX_LENGTH)));
+		message = message.Substring(0, Mathf.Min(message.Length, MAX_LENGTH)).NoReturns();
 
 		return message;
 	}

@@ -99,11 +99,11 @@ public class Logo : MonoBehaviour {
             swipeyRenderer.color += new Color(0, 0, 0, ((s_nShineTimer < 20f) ? 1 : -1) * SHINE_OPACITY_INCREMENT );
         }
 
-        if (s_nShineTimer > 15.000001f)
+        if (s_nShineTimer > SHINE_DURATION * 0.3f)
         {
             CircleShine.transform.position += s_shinePositionIncrement;
             SpriteRenderer circleRenderer = CircleShine.GetComponent<SpriteRenderer>();
-            circleRenderer.color += new Color(0, 0, 0, ((s_nShineTimer < 30.000002f) ? 1 : -1) * SHINE_OPACITY_INCREMENT );
+            circleRenderer.color += new Color(0, 0, 0, ((s_nShineTimer < SHINE_DURATION * 0.6f) ? 1 : -1) * SHINE_OPACITY_INCREMENT );
         }
     }
 

@@ -202,7 +202,7 @@ public class ThemeManager : MonoBehaviour
         ConnectionManager.GetInstance().GetTextWithStorage(
             "https://swipey.alneno.example/config/training/",
             string.Empty,
-            "themes",
+            ConstantManager.THEME_PATH,
             ".xml",
             delegate(object input)
             {
@@ -253,7 +253,7 @@ public class ThemeManager : MonoBehaviour
         }
         else
         {
-            TextAsset xmlFile = (TextAsset)Resources.Load("themes", typeof(TextAsset));
+            TextAsset xmlFile = (TextAsset)Resources.Load(ConstantManager.THEME_PATH, typeof(TextAsset));
             LoadStoredThemes(xmlFile.text);
         }
     }

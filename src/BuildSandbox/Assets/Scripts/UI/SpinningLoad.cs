@@ -57,7 +57,7 @@ public class SpinningLoad : MonoBehaviour
 		}
 
 		Text.text = m_arrTexts[0];
-		Text.fontSize = (int)((float)Screen.width/480f * 25);
+		Text.fontSize = (int)(Screen.width/480f * 25);
 	}
 	
 	public void Init(string mask, int total)

@@ -195,7 +195,7 @@ public class BaseMenu : BaseScreen
 
             if (button.Mode == BaseButton.ButtonMode.SmallButtonLeft || button.Mode == BaseButton.ButtonMode.SmallButtonRight)
             {
-                m_HorizontalSmallStyle.fontSize = (int)((float)FontSize * 0.5f);
+                m_HorizontalSmallStyle.fontSize = (int)(FontSize * 0.5f);
                 style = m_HorizontalSmallStyle;
             }
             else
