@@ -63,40 +63,40 @@ public class MultiplayerMessage
         Type = (MultiplayerMessage.MessageType)BitConverter.ToInt32(byteArray, pos);
         pos += 4;
 
-        int s = BitConverter.ToInt32(byteArray, pos);
+        int nameLength = BitConverter.ToInt32(byteArray, pos);
         pos += 4;
-        CheckLength(byteArray, pos, s, 1);
-        Name = new string(utf8.GetChars(byteArray, pos, s));
-        pos += s;
+        CheckLength(byteArray, pos, nameLength, 1);
+        Name = new string(utf8.GetChars(byteArray, pos, nameLength));
+        pos += nameLength;
 
         Value = BitConverter.ToInt32(byteArray, pos);
         pos += 4;
 
-        int k = BitConverter.ToInt32(byteArray, pos);
+        int idLength = BitConverter.ToInt32(byteArray, pos);
         pos += 4;
-        CheckLength(byteArray, pos, k, 1);
-        Id = new string(utf8.GetChars(byteArray, pos, k));
-        pos += k;
+        CheckLength(byteArray, pos, idLength, 1);
+        Id = new string(utf8.GetChars(byteArray, pos, idLength));
+        pos += idLength;
 
-        int i = BitConverter.ToInt32(byteArray, pos);
+        int presetCount = BitConverter.ToInt32(byteArray, pos);
         pos += 4;
-        CheckLength(byteArray, pos, i, 4);
-        if (i > 0)
+        CheckLength(byteArray, pos, presetCount, 4);
+        if (presetCount > 0)
         {
-            PresetColors = new int[i];
-            for (int j = 0; j < i; j++)
+            PresetColors = new int[presetCount];
+            for (int j = 0; j < presetCount; j++)
             {
                 PresetColors[j] = BitConverter.ToInt32(byteArray, pos); pos += 4;
             }
         }
 
-        int l = BitConverter.ToInt32(byteArray, pos);
+        int rangeCount = BitConverter.ToInt32(byteArray, pos);
         pos += 4;
-        CheckLength(byteArray, pos, l, 4);
-        if (l > 0)
+        CheckLength(byteArray, pos, rangeCount, 4);
+        if (rangeCount > 0)
         {
-            ColorRange = new int[l];
-            for (int j = 0; j < l; j++)
+            ColorRange = new int[rangeCount];
+            for (int j = 0; j < rangeCount; j++)
             {
                 ColorRange[j] = BitConverter.ToInt32(byteArray, pos); pos += 4;
             }
@@ -123,8 +123,7 @@ public class MultiplayerMessage
         System.Text.UTF8Encoding utf8 = new System.Text.UTF8Encoding();
         List<byte> ret = new List<byte>();
 
-        byte[] c = BitConverter.GetBytes((int)Type);
-        ret.AddRange(c);
+        ret.AddRange(BitConverter.GetBytes((int)Type));
         
         byte[] numString = BitConverter.GetBytes(utf8.GetByteCount(Name));
         byte[] charName = utf8.GetBytes(Name);
@@ -132,8 +131,7 @@ public class MultiplayerMessage
         ret.AddRange(numString);
         ret.AddRange(charName);
 
-        byte[] bn = BitConverter.GetBytes(Value);
-        ret.AddRange(bn);
+        ret.AddRange(BitConverter.GetBytes(Value));
 
         byte[] numId = BitConverter.GetBytes(utf8.GetByteCount(Id));
         byte[] charId = utf8.GetBytes(Id);
@@ -141,32 +139,29 @@ public class MultiplayerMessage
         ret.AddRange(numId);
         ret.AddRange(charId);
 
-        byte[] d = BitConverter.GetBytes(PresetColors == null ? 0 : PresetColors.Length);
-        ret.AddRange(d);
+        ret.AddRange(BitConverter.GetBytes(PresetColors == null ? 0 : PresetColors.Length));
         if (PresetColors != null && PresetColors.Length > 0)
         {
-            List<byte> e = new List<byte>();
+            List<byte> presetBytes = new List<byte>();
             for (int i = 0; i < PresetColors.Length; i++)
             {
-                e.AddRange(BitConverter.GetBytes(PresetColors[i]));
+                presetBytes.AddRange(BitConverter.GetBytes(PresetColors[i]));
             }
-            ret.AddRange(e);
+            ret.AddRange(presetBytes);
         }
 
-        byte[] f = BitConverter.GetBytes(ColorRange == null ? 0 : ColorRange.Length);
-        ret.AddRange(f);
+        ret.AddRange(BitConverter.GetBytes(ColorRange == null ? 0 : ColorRange.Length));
         if (ColorRange != null && ColorRange.Length > 0)
         {
-            List<byte> g = new List<byte>();
+            List<byte> rangeBytes = new List<byte>();
             for (int i = 0; i < ColorRange.Length; i++)
             {
-                g.AddRange(BitConverter.GetBytes(ColorRange[i]));
+                rangeBytes.AddRange(BitConverter.GetBytes(ColorRange[i]));
             }
-            ret.AddRange(g);
+            ret.AddRange(rangeBytes);
         }
 
-        byte[] h = BitConverter.GetBytes((int)PowerupType);
-        ret.AddRange(h);
+        ret.AddRange(BitConverter.GetBytes((int)PowerupType));
 
         return ret.ToArray();
     }
