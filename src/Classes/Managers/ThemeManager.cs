@@ -292,7 +292,7 @@ public class ThemeManager : MonoBehaviour
         int price = 0;
 
         string nameTemplate = string.Empty;
-        string text = string.Empty;
+        string tag = string.Empty;
 
         string backgroundDefault = string.Empty;
         string backgroundGame = string.Empty;
@@ -311,7 +311,7 @@ public class ThemeManager : MonoBehaviour
                 nameTemplate = child.Attributes["NAME"].Value;
             
             if (child.Name == "tag")
-                text = child.Attributes["TEXT"].Value;
+                tag = child.Attributes["TEXT"].Value;
             
             if (child.Name == "background")
             {
@@ -330,7 +330,7 @@ public class ThemeManager : MonoBehaviour
                 price = int.Parse(child.Attributes["VALUE"].Value);
         }
 
-        Theme ret = new Theme(nameTemplate, text, backgroundDefault, backgroundGame, thumb,thumbShot);
+        Theme ret = new Theme(nameTemplate, tag, backgroundDefault, backgroundGame, thumb,thumbShot);
         ret.Colors = colors[0];
         ret.TextColors = colors[1];
         ret.BackgroundColors = colors[2];

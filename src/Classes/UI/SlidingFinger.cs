@@ -22,7 +22,7 @@ public class SlidingFinger : MonoBehaviour
         m_renderer = GetComponent<SpriteRenderer>();
     }
 
-    public void Init(int sortingOrder, GameObject sourceObject, Sprite texture, float moveDistance = 3f, float alphaDuration = 12, float moveDuration = 30)
+    public void Init(int sortingOrder, GameObject sourceObject, Sprite sprite, float moveDistance = 3f, float alphaDuration = 12, float moveDuration = 30)
     {
         m_fAlphaDuration = alphaDuration;
         m_fMoveDuration = moveDuration;
@@ -32,9 +32,9 @@ public class SlidingFinger : MonoBehaviour
         m_renderer.color = Color.clear;
         m_renderer.sortingOrder = sortingOrder;
 
-        if (texture != null)
+        if (sprite != null)
         {
-            m_renderer.sprite = texture;
+            m_renderer.sprite = sprite;
         }
 
         SourceObject = sourceObject;

@@ -18,7 +18,7 @@ public class SettingsScreen : BaseMenu
     Rect m_labelLangRect;
     Rect m_dataLangRect;
 
-    string m_strLanguage;
+    string m_strTimePlayed;
     string m_strUserId;
 
     string m_strId;
@@ -48,7 +48,7 @@ public class SettingsScreen : BaseMenu
         m_userRect = new Rect(Screen.width * 0.15f, Screen.height * .74f, Screen.width * 0.3f, Screen.height * 0.1f);
         m_langLabelRect = new Rect(Screen.width * 0.15f, Screen.height * .8f, Screen.width * 0.35f, Screen.height * 0.1f);
         m_langRect = new Rect(Screen.width * 0.15f, Screen.height * .84f, Screen.width * 0.3f, Screen.height * 0.1f);
-        m_strLanguage = Util.ToTimeInterval(DebugManager.TotalTimeInSeconds);
+        m_strTimePlayed = Util.ToTimeInterval(DebugManager.TotalTimeInSeconds);
         m_strUserId = PlayerPrefs.GetString("UNIQUE_ID", "N/A");
         OverlayManager.GetInstance().SetVisible(true);
         HighlightButton();
