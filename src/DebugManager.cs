@@ -73,7 +73,7 @@ public class DebugManager : MonoBehaviour {
 		
 		m_arrTexts = new List<string>();
 		m_arrStaticTexts = new Dictionary<string, string>();
-		m_nFontSize = MAX_TEXTS;
+		m_nFontSize = 10;
 		
 		transform.position = new Vector3(0,0,100);
 		
